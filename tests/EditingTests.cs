@@ -489,8 +489,9 @@ public class EditingTests : IDisposable
 
 		// Shift+Down: the cursor goes to the note of staff 1 that sounds at D's time (the first half
 		// note), and the notes from the pivot to it are selected in both staves.
-		Assert.ThrowsAny<NullReferenceException>(() =>
+		var e = Assert.ThrowsAny<NullReferenceException>(() =>
 			selections.MoveCursorAndSelectionsBetweenStaves(moveUp: false, expandSelections: true, keepSelectionPivot: true));
+		Assert.Contains("SelectionsController.VisuallySelectNotes", e.StackTrace);
 		var selected = Selected(selections.Selections);
 		Assert.Equal(new[] { new NoteIndex(0, 0), new NoteIndex(0, 1) }, selected[0]);
 		Assert.Equal(new[] { new NoteIndex(0, 0) }, selected[1]);

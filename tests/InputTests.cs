@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,20 +26,21 @@ public class InputTests : IDisposable
 
 	class Host : MonoBehaviour { }
 
-	// Registers Escape (down) twice, the first listener using the key only when `useKey` is set, and
-	// logs every call.
-	class EscapeMapper : MonoBehaviour, IInputMapper
+	// A screen's or dialog's key mapper on an inactive child: the context registers it, and its own
+	// scene setup (Awake, Start) is left out.
+	static T Mapper<T>(GameObject context) where T : Component
 	{
-		public readonly List<string> Calls = new List<string>();
-		public bool UseKey = true;
+		var child = new GameObject(typeof(T).Name);
+		child.SetActive(false);
+		child.transform.SetParent(context.transform, false);
+		return child.AddComponent<T>();
+	}
 
-		public void Register(IInputContext context)
-		{
-			context.AddKeyListener(KeyCode.Escape, KeyState.Down, (key, state) => { Calls.Add("first"); return UseKey; });
-			context.AddKeyListener(KeyCode.Escape, KeyState.Down, (key, state) => { Calls.Add("second"); return true; });
-			context.AddKeySetListener(new List<KeySet> { new KeySet(new[] { KeyCode.LeftControl, KeyCode.Z }) }, KeyState.Release,
-				(sets, state) => { Calls.Add("ctrl+z up"); return true; });
-		}
+	static KeyComboMapping Keys(params KeyCode[] keys)
+	{
+		var mapping = new GameObject("keys").AddComponent<KeyComboMapping>();
+		mapping.KeyCombos = new List<KeyCombo> { new KeyCombo { Keys = new List<KeyCode>(keys) } };
+		return mapping;
 	}
 
 	static void Tap(KeyCode key)
@@ -97,47 +99,49 @@ public class InputTests : IDisposable
 		Assert.Equal(1, ends);
 	}
 
-	// The screen's contexts get their keys; a listener that uses a key hides it from later ones; a
+	// The screens' contexts get their keys; a listener that uses a key hides it from later ones; a
 	// dialog's context at a deeper focus depth takes the keys until it closes; a cleared context gets none.
 	[Fact]
 	public void InputContextGetsItsKeysUntilCoveredOrCleared()
 	{
-		var sheet = new GameObject("sheet");
-		sheet.AddComponent<InputContextComponent>();
-		var sheetKeys = sheet.AddComponent<EscapeMapper>();
-		var sideMenu = new GameObject("side menu");
-		sideMenu.AddComponent<InputContextComponent>();
-		var sideMenuKeys = sideMenu.AddComponent<EscapeMapper>();
+		using var env = new AppTestEnvironment();
+		int Questions() => env.Log.Count(m => m.StartsWith("Dialog \"Dialogs/Confirmation Dialog\" not shown"));
+		var projectList = new GameObject("project list");
+		projectList.AddComponent<InputContextComponent>();
+		Mapper<ScoreProjectSceneController>(projectList);
+		Mapper<ScoreProjectSceneController>(projectList);
+		var otherScreen = new GameObject("other screen");
+		otherScreen.AddComponent<InputContextComponent>();
+		Mapper<ScoreProjectSceneController>(otherScreen);
 		EngineLoop.RunFrame();
 
+		// Escape asks to quit once a context: the first listener uses it, the second doesn't get it.
 		Tap(KeyCode.Escape);
-		sheetKeys.UseKey = false;
-		Tap(KeyCode.Escape);
-		Input.Device.SetKey(KeyCode.LeftControl, true);
-		Tap(KeyCode.Z);
-		Input.Device.SetKey(KeyCode.LeftControl, false);
-		Assert.Equal(new[] { "first", "first", "second", "ctrl+z up" }, sheetKeys.Calls);
-		Assert.Equal(new[] { "first", "first", "ctrl+z up" }, sideMenuKeys.Calls);
+		Assert.Equal(2, Questions());
 
-		var dialog = new GameObject("dialog");
+		var dialog = new GameObject("file browser");
 		dialog.AddComponent<InputContextComponent>().focusDepth = 1;
-		var dialogKeys = dialog.AddComponent<EscapeMapper>();
+		var dialogKeys = Mapper<FileBrowserDialogInputManager>(dialog);
+		KeyComboMapping cancel = Keys(KeyCode.Escape);
+		int cancels = 0;
+		cancel.gameObject.AddComponent<Button>().onClick.AddListener(() => cancels++);
+		Wire(Wire(Wire(Wire(Wire(dialogKeys, "backButtonMapping", Keys(KeyCode.LeftAlt, KeyCode.LeftArrow)),
+			"forwardButtonMapping", Keys(KeyCode.LeftAlt, KeyCode.RightArrow)), "upButtonMapping", Keys(KeyCode.LeftAlt, KeyCode.UpArrow)),
+			"confirmButtonMapping", Keys(KeyCode.Return)), "cancelButtonMapping", cancel);
 		EngineLoop.RunFrame();
-		sheetKeys.Calls.Clear();
 		Tap(KeyCode.Escape);
-		Assert.Empty(sheetKeys.Calls);
-		Assert.Equal(new[] { "first" }, dialogKeys.Calls);
+		Assert.Equal((1, 2), (cancels, Questions()));
 
 		UnityEngine.Object.Destroy(dialog);
 		EngineLoop.RunFrame();
 		Tap(KeyCode.Escape);
-		Assert.Equal(new[] { "first", "second" }, sheetKeys.Calls);
-		Assert.True(sheet.GetComponent<InputContextComponent>().IsBeingProcessed());
+		Assert.Equal((1, 4), (cancels, Questions()));
+		Assert.True(projectList.GetComponent<InputContextComponent>().IsBeingProcessed());
 
 		InputContextManager.ClearContexts();
 		Tap(KeyCode.Escape);
-		Assert.Equal(2, sheetKeys.Calls.Count);
-		Assert.False(sheet.GetComponent<InputContextComponent>().IsBeingProcessed());
+		Assert.Equal(4, Questions());
+		Assert.False(projectList.GetComponent<InputContextComponent>().IsBeingProcessed());
 	}
 
 	// Mouse: a press, frames held still (one of them the long press at 0.5 s), a move past the

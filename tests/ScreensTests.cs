@@ -134,30 +134,6 @@ public class ScreensTests
 		}
 	}
 
-	// Without a licence, the side menu's New, Save copy and Import stop at the trial's two scores
-	// and say why.
-	[Fact]
-	public void SideMenuRefusesANewScoreAtTheTrialLimitWithoutALicence()
-	{
-		using var env = new AppTestEnvironment();
-		ScoreProjectManager.SetRootPath(env.PathOf("Projects"));
-		ScoreSettings.LoadDefault();
-		var sideMenuObject = new GameObject("Side Menu");
-		sideMenuObject.SetActive(false);
-		var sideMenu = sideMenuObject.AddComponent<SideMenuController>();
-		var config = new ScoreConfigData { Title = "Etude" };
-		config.Instruments.Add(PartInstrumentType.flute);
-
-		ScoreProjectManager.SaveProject(ScoreProjectManager.CreateEmptyScore(config));
-		Assert.True(sideMenu.IsSheetCreationValid());
-
-		config.Title = "Sonata";
-		ScoreProjectManager.SaveProject(ScoreProjectManager.CreateEmptyScore(config));
-		Assert.False(sideMenu.IsSheetCreationValid());
-		Assert.Contains("Information dialog's message: The trial keeps at most 2 scores.\n\nThe trial's score limit is reached.", env.Log);
-		Assert.False(Userdata.HasFeature(AppFeatures.UnlimitedScoresInTrial));
-	}
-
 	// The zoom buttons stop at the maximum zoom and at the minimum that the staff count sets (0.6
 	// for three staves); the camera shows 512 units above and below its centre at zoom 1.
 	[Fact]

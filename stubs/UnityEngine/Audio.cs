@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
+	public enum FFTWindow { }
 
 	public sealed partial class AudioClip : Object
 	{

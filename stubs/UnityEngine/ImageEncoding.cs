@@ -14,7 +14,6 @@ namespace UnityEngine
 		}
 
 		// Unity's default JPG quality is 75.
-		public byte[] EncodeToJPG() => EncodeToJPG(75);
 
 		public byte[] EncodeToJPG(int quality)
 		{

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Cursor: holds the cursor image last set.
 namespace UnityEngine
 {
-	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+	public enum CursorMode { Auto = 0 }
 
 	public static partial class Cursor
 	{

@@ -54,16 +54,12 @@ namespace UnityEngine
 
 		// ---- Find ----
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-		public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
 		public static Object FindObjectOfType(Type type, bool includeInactive)
 		{
 			Object[] all = FindObjectsOfType(type, includeInactive);
 			return all.Length > 0 ? all[0] : null;
 		}
 		public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T), false), o => (T)o);
-		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T), includeInactive), o => (T)o);
-		public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
 		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
 		{
 			var found = new List<Object>();
@@ -80,16 +76,10 @@ namespace UnityEngine
 		}
 
 		// ---- Instantiate ----
-		public static Object Instantiate(Object original) => CloneAndPlace(original, null, false, null, null);
-		public static Object Instantiate(Object original, Transform parent) => CloneAndPlace(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => CloneAndPlace(original, parent, instantiateInWorldSpace, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => CloneAndPlace(original, null, true, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => CloneAndPlace(original, parent, true, position, rotation);
 		public static T Instantiate<T>(T original) where T : Object => (T)CloneAndPlace(original, null, false, null, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneAndPlace(original, parent, false, null, null);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)CloneAndPlace(original, parent, worldPositionStays, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)CloneAndPlace(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)CloneAndPlace(original, parent, true, position, rotation);
 
 		static Object CloneAndPlace(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
 		{

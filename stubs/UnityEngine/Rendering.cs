@@ -5,23 +5,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-	public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+	public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
+	public enum SpriteDrawMode { Simple = 0, Sliced = 1 }
 
 	public partial class Camera : Behaviour
 	{
-		static readonly List<Camera> s_Cameras = new List<Camera>();
-		public Camera() { s_Cameras.Add(this); }
-		public static Camera main
-		{
-			get
-			{
-				s_Cameras.RemoveAll(c => ReferenceEquals(c, null) || c.m_Destroyed);
-				foreach (Camera c in s_Cameras) if (c && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")) return c;
-				return null;
-			}
-		}
-
 		[SerializeField] float m_OrthographicSize = 5f;
 		public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
 		public float nearClipPlane { get; set; } = 0.3f;
@@ -53,7 +41,6 @@ namespace UnityEngine
 		{
 			if (targetTexture != null) targetTexture.m_Background = backgroundColor;
 		}
-		internal override void DestroyNow() { base.DestroyNow(); s_Cameras.Remove(this); }
 	}
 
 	public partial class Renderer : Component

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			string file = FindFile(path);
@@ -60,7 +59,6 @@ namespace UnityEngine
 		public TextAsset() : this("") { }
 		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
-		public byte[] bytes => m_Bytes;
 		public string text
 		{
 			get
@@ -72,7 +70,7 @@ namespace UnityEngine
 		public override string ToString() => text;
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14, RGBAFloat = 20 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
 
 	public partial class Texture : Object
 	{
@@ -96,8 +94,6 @@ namespace UnityEngine
 		public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		// Reads from the active render texture (blank here: nothing is drawn).
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
@@ -151,7 +147,5 @@ namespace UnityEngine
 	public partial class Material : Object
 	{
 		internal Material() { }
-		[SerializeField] Color m_Color = Color.white;
-		public Color color { get => m_Color; set => m_Color = value; }
 	}
 }

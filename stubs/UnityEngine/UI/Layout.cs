@@ -31,7 +31,6 @@ namespace UnityEngine.UI
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
     }
 
-    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
