@@ -13,6 +13,7 @@ public class MidiTests : IDisposable
 	public void Dispose() { Directory.Delete(folder, true); }
 
 	int tempo = 666666; // 90 bpm, truncated as MidiScoreExporter writes it
+	long metaTrackEnd; // the meta track's end-of-track tick; 0 leaves it at the track's last event
 
 	// Writes a type-1 file at 480 ticks a quarter: a meta track, then one track per (name, channel, patch, notes as note/start/length in quarters).
 	string WriteMidi(params (string name, int channel, int patch, (int note, float start, float length)[] notes)[] tracks)
@@ -23,6 +24,8 @@ public class MidiTests : IDisposable
 		meta.Add(new TempoEvent(tempo, 0));
 		meta.Add(new TimeSignatureEvent(0, 3, 2, 24, 8)); // 3/4
 		meta.Add(new KeySignatureEvent(-1, 0, 0)); // F major
+		if (metaTrackEnd > 0)
+			meta.Add(new MetaEvent(MetaEventType.EndTrack, 0, metaTrackEnd));
 		foreach (var track in tracks)
 		{
 			var list = events.AddTrack();
@@ -92,6 +95,14 @@ public class MidiTests : IDisposable
 	{
 		tempo = 666667;
 		Assert.Equal(90f, ImportFile(WriteMidi(("Piano", 1, 0, new[] { (60, 0f, 1f) }))).Parts[0].Staves[0].Measures[0].Bpm);
+	}
+
+	// The meta track's end-of-track on the last barline (tick 5760, the end of bar 4 in 3/4) opens no fifth measure.
+	[Fact]
+	public void ImportAddsNoMeasureForAnEndOfTrackOnTheLastBarline()
+	{
+		metaTrackEnd = 5760;
+		Assert.Equal(4, ImportFile(WriteMidi(("Piano", 1, 0, new[] { (60, 9f, 3f) }))).Parts[0].Staves[0].Measures.Count);
 	}
 
 	// Tracks whose notes are on one channel are the staves of one part (a piano's two hands); the part takes the first track's name and patch.

@@ -156,6 +156,32 @@ public class MusicXmlTests
 		Assert.Equal("C", score.Author);
 	}
 
+	// A note that ends one tie and starts the next writes both in its notations.
+	[Fact]
+	public void ExportWritesTiedStopAndStartOfAMiddleNote()
+	{
+		string xml = "<score-partwise>" + PartList("A") + "<part id=\"A\"><measure number=\"1\">" + FirstAttributes + N("C5", 1, "quarter", "", "<tie type=\"start\"/>") +
+			N("C5", 1, "quarter", "", "<tie type=\"stop\"/><tie type=\"start\"/>") + N("C5", 2, "half", "", "<tie type=\"stop\"/>") + "</measure></part></score-partwise>";
+
+		string middle = Export(Import(xml)).Split("<note>")[2];
+
+		Assert.Contains("<tied type=\"stop\" />", middle);
+		Assert.Contains("<tied type=\"start\" />", middle);
+	}
+
+	// The messages name part, measure and note where the parser finds them missing.
+	[Theory]
+	[InlineData("<score-partwise><part-list><score-part id=\"A\"/></part-list><part id=\"A\"><measure number=\"1\">" + FirstAttributes + "</measure><measure number=\"2\">" +
+		"<note><rest/><duration>1</duration></note><note><rest/><duration>1</duration></note><note><rest/></note></measure></part></score-partwise>", "Note duration missing in part A, measure 2, note 3.")]
+	[InlineData("<score-timewise><part-list><score-part id=\"A\"/></part-list><measure number=\"1\"><part id=\"A\">" + FirstAttributes + "</part></measure><measure number=\"2\"><part/></measure></score-timewise>",
+		"Part attributes missing in measure 2.")]
+	public void ParserMessagesNameWhereDataIsMissing(string xml, string message)
+	{
+		var e = Assert.ThrowsAny<MusicXMLParserException>(() => MusicXmlParser.GetScore(xml));
+
+		Assert.Equal(message + " The import failed.", e.Message);
+	}
+
 	[Theory]
 	[InlineData("<part id=\"A\"><measure number=\"1\">" + "<note><rest/><duration>4</duration></note></measure></part>", typeof(ParserMeasureAttributesMissingException))]
 	[InlineData("<part id=\"A\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part>", typeof(ParserClefMissingException))]

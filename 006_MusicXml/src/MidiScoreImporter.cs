@@ -258,7 +258,7 @@ public static class MidiScoreImporter
 		float deltaTicksPerQuarterNote = midiFile.DeltaTicksPerQuarterNote;
 		foreach(var abstractMidiEvent in midiFile.Events.GetTrackEvents(0))
 		{
-			if(abstractMidiEvent.CommandCode == MidiCommandCode.MetaEvent)
+			if(abstractMidiEvent.CommandCode == MidiCommandCode.MetaEvent && !MidiEvent.IsEndTrack(abstractMidiEvent))
 			{
 				// This gives us the time of the event in real time of the song, bpm is not taken into account?
 				var measureForThisEvent = abstractMidiEvent.AbsoluteTime / deltaTicksPerQuarterNote;

@@ -242,11 +242,11 @@ public static class MusicXmlScoreExporter {
 		Notations notations = new Notations();
 		if (tone.IsEndOfTie) {
 			xmlNote.Ties.Add(new Tie() { Type = "stop" });
-			notations.Tied = new Tied() { Type = "stop" };
+			notations.Tied.Add(new Tied() { Type = "stop" });
 		}
 		if (tone.IsStartOfTie) {
 			xmlNote.Ties.Add(new Tie() { Type = "start" });
-			notations.Tied = new Tied() { Type = "start" };
+			notations.Tied.Add(new Tied() { Type = "start" });
 		}
 		// A note holds one slur: where one slur ends and the next starts, the end is kept.
 		if (toneIndex == 0) {
@@ -257,7 +257,7 @@ public static class MusicXmlScoreExporter {
 		}
 		if (tupletType != null)
 			notations.Tuplet = new Tuplet() { Type = tupletType, Number = 1, HasBracket_Surrogate = "yes" };
-		if (notations.Slur != null || notations.Tied != null || notations.Tuplet != null)
+		if (notations.Slur != null || notations.Tied.Count > 0 || notations.Tuplet != null)
 			xmlNote.Notations = notations;
 		return xmlNote;
 	}

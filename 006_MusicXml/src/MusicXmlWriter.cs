@@ -301,9 +301,9 @@ public static class MusicXmlWriter
                         {
                             writeLine(sb, indent, "<slur type=\"" + note.Notations.Slur.Type + "\" />");
                         }
-                        if(note.Notations.Tied != null)
+                        foreach(Tied tied in note.Notations.Tied)
                         {
-                            writeLine(sb, indent, "<tied type=\"" + note.Notations.Tied.Type + "\" />");
+                            writeLine(sb, indent, "<tied type=\"" + tied.Type + "\" />");
                         }
                         if(note.Notations.Tuplet != null)
                         {

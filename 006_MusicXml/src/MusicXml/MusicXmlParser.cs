@@ -420,7 +420,7 @@ namespace MusicXml
                     note.Notations.Slur = new Slur { Type = (string)slur.Attribute("type") };
                 XElement tied = notations.Elements("tied").FirstOrDefault();
                 if (tied != null)
-                    note.Notations.Tied = new Tied { Type = (string)tied.Attribute("type") };
+                    note.Notations.Tied.Add(new Tied { Type = (string)tied.Attribute("type") });
                 XElement tuplet = notations.Elements("tuplet").FirstOrDefault();
                 if (tuplet != null)
                 {

@@ -77,7 +77,7 @@ namespace MusicXml.Domain
         /// The first slur of the note.
         /// </summary>
         public Slur Slur { get; set; }
-        public Tied Tied { get; set; }
+        public List<Tied> Tied { get; set; } = new List<Tied>();
         public Tuplet Tuplet { get; set; }
     }
 
