@@ -108,14 +108,6 @@ public class MusicXmlTests
 		Assert.Equal(score, again);
 	}
 
-	[Fact]
-	public void FileWithoutPartListRaisesTheParserMessage()
-	{
-		var e = Assert.Throws<ParserPartListMissingException>(() => MusicXmlParser.GetScore("<score-partwise><part id=\"P1\"/></score-partwise>"));
-
-		Assert.Equal("The score has no part list. The import failed.", e.Message);
-	}
-
 	static string PartList(params string[] ids) =>
 		"<part-list>" + string.Concat(System.Array.ConvertAll(ids, id => "<score-part id=\"" + id + "\"><part-name>" + id + "</part-name></score-part>")) + "</part-list>";
 
@@ -169,26 +161,26 @@ public class MusicXmlTests
 		Assert.Contains("<tied type=\"start\" />", middle);
 	}
 
+	const string PartListA = "<part-list><score-part id=\"A\"/></part-list>";
+
 	// The messages name part, measure and note where the parser finds them missing.
 	[Theory]
-	[InlineData("<score-partwise><part-list><score-part id=\"A\"/></part-list><part id=\"A\"><measure number=\"1\">" + FirstAttributes + "</measure><measure number=\"2\">" +
-		"<note><rest/><duration>1</duration></note><note><rest/><duration>1</duration></note><note><rest/></note></measure></part></score-partwise>", "Note duration missing in part A, measure 2, note 3.")]
-	[InlineData("<score-timewise><part-list><score-part id=\"A\"/></part-list><measure number=\"1\"><part id=\"A\">" + FirstAttributes + "</part></measure><measure number=\"2\"><part/></measure></score-timewise>",
-		"Part attributes missing in measure 2.")]
-	public void ParserMessagesNameWhereDataIsMissing(string xml, string message)
+	[InlineData("<score-partwise>" + PartListA + "<part id=\"A\"><measure number=\"1\"><note><rest/><duration>4</duration></note></measure></part></score-partwise>",
+		typeof(ParserMeasureAttributesMissingException), "Measure attributes missing in part A, measure 1.")]
+	[InlineData("<score-partwise>" + PartListA + "<part id=\"A\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part></score-partwise>",
+		typeof(ParserClefMissingException), "Clef missing in part A, measure 1.")]
+	[InlineData("<score-partwise>" + PartListA + "<part id=\"C\"><measure number=\"1\">" + FirstAttributes + "</measure></part></score-partwise>",
+		typeof(ParserPartsDontMatchScorePartsInPartListException), "The score's part IDs don't match its part list.")]
+	[InlineData("<score-partwise>" + PartListA + "<part id=\"A\"><measure number=\"1\">" + FirstAttributes + "</measure><measure number=\"2\">" +
+		"<note><rest/><duration>1</duration></note><note><rest/><duration>1</duration></note><note><rest/></note></measure></part></score-partwise>",
+		typeof(ParserNoteDurationMissingException), "Note duration missing in part A, measure 2, note 3.")]
+	[InlineData("<score-timewise>" + PartListA + "<measure number=\"1\"><part id=\"A\">" + FirstAttributes + "</part></measure><measure number=\"2\"><part/></measure></score-timewise>",
+		typeof(ParserTimewisePartIdMissingException), "Part attributes missing in measure 2.")]
+	[InlineData("<score-partwise><part id=\"P1\"/></score-partwise>", typeof(ParserPartListMissingException), "The score has no part list.")]
+	public void MissingDataTheImporterNeedsRaisesParserExceptions(string xml, System.Type exception, string message)
 	{
-		var e = Assert.ThrowsAny<MusicXMLParserException>(() => MusicXmlParser.GetScore(xml));
+		var e = Assert.Throws(exception, () => MusicXmlParser.GetScore(xml));
 
 		Assert.Equal(message + " The import failed.", e.Message);
-	}
-
-	[Theory]
-	[InlineData("<part id=\"A\"><measure number=\"1\">" + "<note><rest/><duration>4</duration></note></measure></part>", typeof(ParserMeasureAttributesMissingException))]
-	[InlineData("<part id=\"A\"><measure number=\"1\"><attributes><divisions>1</divisions></attributes></measure></part>", typeof(ParserClefMissingException))]
-	[InlineData("<part id=\"C\"><measure number=\"1\">" + FirstAttributes + "</measure></part>", typeof(ParserPartsDontMatchScorePartsInPartListException))]
-	[InlineData("<part id=\"A\"><measure number=\"1\">" + FirstAttributes + "<note><rest/></note></measure></part>", typeof(ParserNoteDurationMissingException))]
-	public void MissingDataTheImporterNeedsRaisesParserExceptions(string part, System.Type exception)
-	{
-		Assert.Throws(exception, () => MusicXmlParser.GetScore("<score-partwise>" + PartList("A") + part + "</score-partwise>"));
 	}
 }
