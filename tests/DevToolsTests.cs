@@ -31,27 +31,35 @@ public class DevToolsTests : IDisposable
 	}
 
 	// Input scripted frame by frame on the device, recorded from the live service, written, read back
-	// and replayed as UnityService: every frame answers as it did live.
+	// and replayed as UnityService: every frame answers as it did live, and so do the pointer's
+	// phases (a long press after two still frames) and a wait in UnityService time.
 	[Fact]
 	public void RecordedFramesAreWrittenReadBackAndReplayed()
 	{
+		EngineLoop.FrameDuration = 0.25f;
 		var recorder = new UnityServiceRecorder(UnityService.Current, Axes, Axes, Buttons);
 		Action[] script =
 		{
 			() => { Input.Device.SetKey(KeyCode.A, true); Input.Device.SetAxis("Horizontal", 0.5f); Input.Device.MousePosition = new Vector3(10, 20); },
 			() => { Input.Device.SetButton("Fire1", true); Input.Device.SetMouseButton(0, true); Input.Device.ScrollDelta = new Vector2(0, 2); },
+			() => { },
+			() => { },
 			() => { Input.Device.SetKey(KeyCode.A, false); Input.Device.SetAxis("Horizontal", -1f); Input.Device.MousePosition = new Vector3(30, 5); },
 			() => { Input.Device.SetButton("Fire1", false); Input.Device.SetMouseButton(0, false); },
 			() => { Input.Device.SetTouches(new Touch { fingerId = 3, position = new Vector2(7, 8), phase = TouchPhase.Moved }); },
 		};
 		var live = new List<string>();
+		UnityService.WaitForSeconds wait = null;
 		foreach (var step in script)
 		{
 			step();
 			EngineLoop.RunFrame();
 			recorder.Record();
-			live.Add(Read(UnityService.Current));
+			wait ??= new UnityService.WaitForSeconds(0.3f);
+			live.Add(Read(UnityService.Current) + $" {PointerInput.Phase} {wait.keepWaiting}");
 		}
+		Assert.EndsWith(" Began True", live[1]);
+		Assert.EndsWith(" LongPress False", live[3]);
 
 		var stream = new MemoryStream();
 		var writer = new BinaryWriter(stream);
@@ -65,12 +73,14 @@ public class DevToolsTests : IDisposable
 
 		UnityService.Current = reproducer;
 		var replayed = new List<string>();
+		wait = null;
 		while (reproducer.MoveNext())
-			replayed.Add(Read(UnityService.Current));
+		{
+			wait ??= new UnityService.WaitForSeconds(0.3f);
+			replayed.Add(Read(UnityService.Current) + $" {PointerInput.Phase} {wait.keepWaiting}");
+		}
 		Assert.Equal(live, replayed);
 		Assert.False(reproducer.HasMore());
-		// Only deltaTime of the time values is recorded.
-		Assert.Equal((0f, 0), (reproducer.GetReproducedFrames()[4].time, reproducer.GetReproducedFrames()[4].frameCount));
 	}
 
 	// A recorder given no axis or button names leaves those out; an idle frame reads back with no
@@ -102,31 +112,28 @@ public class DevToolsTests : IDisposable
 		Assert.True(held.anyKey);
 	}
 
-	// A seeded run of the fuzzer, one step a frame: a key or the left mouse button is only pressed
-	// while up and released while held, paired keys go down and up together, and its UI button
-	// presses click the button through the event system.
+	// A seeded run of the fuzzer, one step a frame, through a reproducer in UnityService.Current: a
+	// key or the left mouse button is only pressed while up and released while held, paired keys go
+	// down and up together, and its UI button presses reach the pointer at the button's position.
 	[Fact]
 	public void ButtonActionGeneratorPairsPressesWithReleases()
 	{
 		var camera = new GameObject("UI Camera").AddComponent<Camera>();
 		camera.orthographicSize = Screen.height / 2f;
 		camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
-		_ = UnityEngine.EventSystems.EventSystem.current;
 		var canvas = new GameObject("Canvas", typeof(RectTransform));
 		canvas.AddComponent<Canvas>();
-		canvas.AddComponent<GraphicRaycaster>();
 		var buttonObject = new GameObject("button", typeof(RectTransform));
 		buttonObject.transform.SetParent(canvas.transform, false);
-		((RectTransform)buttonObject.transform).sizeDelta = new Vector2(100, 40);
-		buttonObject.AddComponent<Image>();
-		int clicks = 0;
-		buttonObject.AddComponent<Button>().onClick.AddListener(() => clicks++);
+		buttonObject.AddComponent<Button>();
+		Vector2 buttonPosition = camera.WorldToScreenPoint(buttonObject.transform.position);
 
+		UnityService.Current = new UnityServiceReproducer();
 		UnityEngine.Random.InitState(15);
 		var generator = new ButtonActionGenerator();
 		var heldKeys = new HashSet<KeyCode>();
 		bool leftHeld = false;
-		int presses = 0, releases = 0;
+		int presses = 0, releases = 0, buttonPresses = 0;
 		for (int i = 0; i < 600; i++)
 		{
 			ISimulatedAction action = generator.GetNextAction();
@@ -143,20 +150,21 @@ public class DevToolsTests : IDisposable
 			}
 			action.Execute();
 			EngineLoop.RunFrame();
-			Assert.Equal(Input.GetKey(KeyCode.LeftShift), Input.GetKey(KeyCode.Backslash));
-			Assert.Equal(Input.GetKey(KeyCode.LeftControl), Input.GetKey(KeyCode.CapsLock));
+			Assert.Equal(UnityService.GetKey(KeyCode.LeftShift), UnityService.GetKey(KeyCode.Backslash));
+			Assert.Equal(UnityService.GetKey(KeyCode.LeftControl), UnityService.GetKey(KeyCode.CapsLock));
+			if (PointerInput.Phase == PointerPhase.Began && PointerInput.GetPointerPosition() == buttonPosition) buttonPresses++;
 		}
 		Assert.True(presses > 50 && releases > 50, $"{presses} presses, {releases} releases");
-		Assert.True(clicks > 0);
+		Assert.True(buttonPresses > 0);
 	}
 
-	// Random sheet clicks (only presses are in the generator's pool): each is a move, a press and a
-	// release of the left button at a note's or a measure's screen position, where the sheet's hit
-	// calculator then finds that note or measure.
+	// Random sheet clicks (only presses are in the generator's pool), through a reproducer in
+	// UnityService.Current: each is a move, a press and a release of the left button at a note's or
+	// a measure's screen position, where the sheet's hit calculator then finds that note or measure.
 	[Fact]
 	public void SheetActionGeneratorClicksNotesAndMeasures()
 	{
-		_ = PointerInput.Phase;
+		UnityService.Current = new UnityServiceReproducer();
 		var staffObj = new GameObject("Staff").AddComponent<StaffObject>();
 		staffObj.MeasureObjects = new List<MeasureObject>();
 		for (int m = 0; m < 2; m++)
@@ -198,10 +206,10 @@ public class DevToolsTests : IDisposable
 			hits.Add(sheetActions.pointerHitCalculator.CalculatePointerHit(SheetActionsUtils.State.Select, null, hit).PointerHitType);
 			Assert.IsType<MouseButtonStateAction>(generator.GetNextAction()).Execute();
 			EngineLoop.RunFrame();
-			Assert.True(Input.GetMouseButtonDown(0));
+			Assert.True(UnityService.GetMouseButtonDown(0));
 			Assert.IsType<MouseButtonStateAction>(generator.GetNextAction()).Execute();
 			EngineLoop.RunFrame();
-			Assert.True(Input.GetMouseButtonUp(0));
+			Assert.True(UnityService.GetMouseButtonUp(0));
 		}
 		Assert.Contains(SheetActionsUtils.PointerHitType.SheetNote, hits);
 		Assert.Contains(SheetActionsUtils.PointerHitType.SheetMeasure, hits);

@@ -47,6 +47,7 @@ public class UnityServiceRecorder
         // a partly filled frame in the list.
         inputFrames.Add(inputFrameData);
         
+        FrameInputData.FillWithTime(inputFrameData);
         inputFrameData.deltaTime = inputService.deltaTime;
         inputFrameData.mouseScrollDelta = inputService.mouseScrollDelta;
         inputFrameData.mousePosition = inputService.mousePosition;

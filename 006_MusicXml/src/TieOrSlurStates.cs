@@ -24,8 +24,8 @@ public class TieOrSlurStates : StateController {
 	/// state, or the current selection mode once the drag ends or is cancelled.
 	/// </summary>
 	public State ProcessState_DraggingConnection(State thisState) {
-		// Escape cancels only while input is being processed. Leaving the DraggingConnection base
-		// state with no figure held also cancels, so the preview is removed along with the drag.
+		// Escape cancels only while input is being processed. Leaving the Insert base state with
+		// no figure held also cancels, so the preview is removed along with the drag.
 		if((sheetActions.inputContext.IsBeingProcessed() && UnityService.GetKeyUp(KeyCode.Escape)) ||
 		   (sheetActions.baseInteractionState != State.Insert && sheetActions.figureLibraryActions.FigureToDrag == null)) { // if we are dragging the figure on top of menu, drag was cancelled
 			CancelTieOrSlurInsertion();

@@ -43,6 +43,10 @@ public class ButtonActionGenerator : ISimulatedActionGenerator
             // Picking here also updates the pool through the dependency table, so the pool changes
             // before any step of the picked action has run.
             IEnumerable<ISimulatedAction> actions = GetRandomCompoundAction();
+            if (actions == null)
+            {
+                Debug.Log("wa");
+            }
             activeActions = actions.GetEnumerator();
         } while (result == null);
 

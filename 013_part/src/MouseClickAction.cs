@@ -21,7 +21,7 @@ public class MouseClickAction : IEnumerable<ISimulatedAction>
     {
         if (pixelRadius > 0)
         {
-            Vector2 position = (Vector2)Input.mousePosition + Random.insideUnitCircle * pixelRadius;
+            Vector2 position = (Vector2)UnityService.mousePosition + Random.insideUnitCircle * pixelRadius;
             position.x = Mathf.Clamp(position.x, 0, Screen.width);
             position.y = Mathf.Clamp(position.y, 0, Screen.height);
             yield return new MousePositionAction(position);

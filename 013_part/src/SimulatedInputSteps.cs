@@ -1,4 +1,48 @@
+using System.Collections.Generic;
 using UnityEngine;
+
+/// <summary>
+/// Where the simulated steps put their input: UnityService.Current, which must be a
+/// UnityServiceReproducer. Each step adds the next frame to it and moves on to that frame, so the
+/// app reads the step through UnityService. What was held stays held; a press or a release reads
+/// as Down or Up for that one frame.
+/// </summary>
+public static class SimulatedInputFrame
+{
+    public static FrameInputData Next()
+    {
+        var reproducer = (UnityServiceReproducer)UnityService.Current;
+        List<FrameInputData> frames = reproducer.GetReproducedFrames();
+        FrameInputData frame = frames.Count > 0 ? FrameInputData.Clone(frames[frames.Count - 1]) : FrameInputData.GetInitializedFrame();
+        FrameInputData.FillWithTime(frame);
+        frame.Keys = Held(frame.Keys);
+        frame.MouseButtons = Held(frame.MouseButtons);
+        reproducer.Add(frame);
+        reproducer.MoveNext();
+        return frame;
+    }
+
+    public static void Set<T>(Dictionary<T, PressedState> states, T key, bool held)
+    {
+        if (held != states.ContainsKey(key))
+        {
+            states[key] = held ? PressedState.Down : PressedState.Up;
+        }
+    }
+
+    private static Dictionary<T, PressedState> Held<T>(Dictionary<T, PressedState> states)
+    {
+        var held = new Dictionary<T, PressedState>();
+        foreach (var state in states)
+        {
+            if (state.Value == PressedState.Down || state.Value == PressedState.Pressed)
+            {
+                held[state.Key] = PressedState.Pressed;
+            }
+        }
+        return held;
+    }
+}
 
 /// <summary>
 /// Holds or lets go of keys, all in the same step.
@@ -16,9 +60,10 @@ public class KeyStateAction : ISimulatedAction
 
     public void Execute()
     {
+        FrameInputData frame = SimulatedInputFrame.Next();
         foreach (KeyCode key in Keys)
         {
-            Input.Device.SetKey(key, Held);
+            SimulatedInputFrame.Set(frame.Keys, key, Held);
         }
     }
 }
@@ -39,7 +84,7 @@ public class MouseButtonStateAction : ISimulatedAction
 
     public void Execute()
     {
-        Input.Device.SetMouseButton(MouseID, Held);
+        SimulatedInputFrame.Set(SimulatedInputFrame.Next().MouseButtons, MouseID, Held);
     }
 }
 
@@ -57,7 +102,7 @@ public class MousePositionAction : ISimulatedAction
 
     public void Execute()
     {
-        Input.Device.MousePosition = Position;
+        SimulatedInputFrame.Next().mousePosition = Position;
     }
 }
 
@@ -68,5 +113,6 @@ public class WaitFrameAction : ISimulatedAction
 {
     public void Execute()
     {
+        SimulatedInputFrame.Next();
     }
 }
