@@ -438,13 +438,9 @@ public class DialogsTests : IDisposable
 		Assert.True(browser.Dialog == null);
 	}
 
-	// The staves dialog edits its score copy through the score's own methods, one change record
-	// per edit in order, and shows one view per part with one view per staff; the last part and
-	// a part's last staff can't be deleted.
-	[Fact]
-	public void StavesDialogRecordsEachEditAndShowsTheParts()
+	// The staves dialog as its prefab holds it, showing the parts of the score under parts.
+	static StavesDialog StavesDialogOf(Score score, out Transform parts)
 	{
-		var score = ScoreProjectManager.CreateEmptyScore(new ScoreConfigData { Instruments = { PartInstrumentType.violin } });
 		var dialog = Ui("Staves Dialog").AddComponent<StavesDialog>();
 		T Prefab<T>(string name) where T : InstrumentViewBase
 		{
@@ -457,12 +453,23 @@ public class DialogsTests : IDisposable
 		partView.StavesParent = partView.transform;
 		Wire(partView, "soundToggle", Ui("Sound").AddComponent<AwesomeToggle>());
 		Wire(partView, "visibleToggle", Ui("Visible").AddComponent<AwesomeToggle>());
-		var parts = Ui("Parts").transform;
+		parts = Ui("Parts").transform;
 		Wire(dialog, "scoreInstrumentViewPrefab", partView);
 		Wire(dialog, "scoreInstrumentStaffViewPrefab", Prefab<ScoreInstrumentStaffView>("Staff"));
 		Wire(dialog, "instrumentViewsParent", parts);
 		Wire(dialog, "score", score);
 		typeof(StavesDialog).GetMethod("CreateInstrumentViews", Fields).Invoke(dialog, null);
+		return dialog;
+	}
+
+	// The staves dialog edits its score copy through the score's own methods, one change record
+	// per edit in order, and shows one view per part with one view per staff; the last part and
+	// a part's last staff can't be deleted.
+	[Fact]
+	public void StavesDialogRecordsEachEditAndShowsTheParts()
+	{
+		var score = ScoreProjectManager.CreateEmptyScore(new ScoreConfigData { Instruments = { PartInstrumentType.violin } });
+		var dialog = StavesDialogOf(score, out var parts);
 
 		dialog.OnDeletePartButtonClick();
 		dialog.OnDeleteStaffButtonClick();
@@ -480,5 +487,20 @@ public class DialogsTests : IDisposable
 		var shown = Enumerable.Range(0, parts.childCount).Select(i => parts.GetChild(i).GetComponent<ScoreInstrumentView>()).ToList();
 		Assert.Equal(new[] { score.Parts[0].Name, score.Parts[1].Name }, shown.Select(v => v.Name.text));
 		Assert.Equal(new[] { "Treble clef", "Bass clef" }, shown[0].Staves.Select(v => v.Name.text));
+	}
+
+	// Deleting the selected part selects the part that took its place, so the next edit changes
+	// that one.
+	[Fact]
+	public void StavesDialogSelectsThePartAfterTheDeletedOne()
+	{
+		var score = ScoreProjectManager.CreateEmptyScore(new ScoreConfigData { Instruments = { PartInstrumentType.violin, PartInstrumentType.viola, PartInstrumentType.cello } });
+		var dialog = StavesDialogOf(score, out var parts);
+		parts.GetChild(1).GetComponent<Button>().onClick.Invoke();
+
+		dialog.OnDeletePartButtonClick();
+		dialog.OnChangeInstrumentButtonClick();
+
+		Assert.Equal(new[] { PartInstrumentType.violin, PartInstrumentType.acoustic_grand_piano }, score.Parts.Select(p => p.Instrument));
 	}
 }

@@ -369,6 +369,25 @@ public class EditingTests : IDisposable
 		Assert.Same(lastUndo, UndoSystem.GetUndoNode());
 	}
 
+	// A section over the selected measures that would overlap one already there asks first whether
+	// to replace it.
+	[Fact]
+	public void OverlappingRepeatSectionAsksWhetherToReplaceTheOldOne()
+	{
+		using var env = new AppTestEnvironment();
+		var score = TwoStavesWithNotes();
+		score.AddMeasures(new List<int> { 1 }, 2);
+		score.AddRepeatSection(new List<int> { 1, 2 }, out _, out _);
+		var actions = Sheet(score, out var selections);
+		selections.Selections.SelectMeasure(score, 0, 2);
+		selections.Selections.SelectMeasure(score, 0, 3);
+
+		actions.AddRepeatSection();
+
+		Assert.Contains(env.Log, m => m.Contains("\"Dialogs/Confirmation Dialog\" not shown"));
+		Assert.Contains("Confirmation dialog's question: The repeat sections overlap. Continue?", env.Log);
+	}
+
 	// A number or text spinner as its prefab holds it, showing a value.
 	static NumberSpinner Number(int value) => Wire(new GameObject("Number Spinner").AddComponent<NumberSpinner>(), "currentNumber", value);
 	static TextSpinner Text(int index) => Wire(new GameObject("Text Spinner").AddComponent<TextSpinner>(), "currentIndex", index);

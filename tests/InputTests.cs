@@ -22,6 +22,7 @@ public class InputTests : IDisposable
 	{
 		EngineLoop.Reset();
 		InputContextManager.ClearContexts();
+		SheetSprites.Instance = null;
 	}
 
 	class Host : MonoBehaviour { }
@@ -290,6 +291,50 @@ public class InputTests : IDisposable
 		Assert.False(scroll.IsDragging());
 	}
 
+	// SheetActions as the sheet's scene joins it, on a score whose sheet isn't drawn, started; the
+	// sheet camera shows the world at screen coordinates. The parts it is wired to stay inactive:
+	// their own Start needs the scene's prefabs.
+	static SheetActions SheetActionsOn(Score score, out SpriteRenderer underlay)
+	{
+		InputContextManager.ClearContexts();
+		ScoreSettings.LoadDefault();
+		var scoreObject = new GameObject("Score").AddComponent<ScoreObject>();
+		scoreObject.Score = score;
+		scoreObject.SheetConfig = new SheetConfig();
+		scoreObject.SheetConfig.Setup();
+		scoreObject.DynamicValuesConfig = new DynamicValuesConfig { Parent = scoreObject.transform };
+		var parts = new GameObject("Parts");
+		parts.SetActive(false);
+		var selections = Wire(parts.AddComponent<SelectionsController>(), "scoreObject", scoreObject);
+		selections.Selections = new ScoreSelections(score);
+		UndoSystem.Setup(score, () => selections.Selections.IterateSelectedNoteIndexesIncludingNotesInChords().ToListOfLists(), () => selections.GetCursorNoteIndex());
+		Wire(selections, "selectedMenuNoteHighlight", new GameObject("Menu Note Highlight", typeof(RectTransform)).AddComponent<Image>());
+		var softHighlight = new GameObject("Soft Highlight").AddComponent<SoftHighlightObject>();
+		softHighlight.SpriteRenderer = softHighlight.gameObject.AddComponent<SpriteRenderer>();
+		softHighlight.SpriteRenderer.enabled = false;
+		underlay = new GameObject("Underlay").AddComponent<SpriteRenderer>();
+		var sheet = new GameObject("Sheet Actions");
+		sheet.SetActive(false);
+		var sheetActions = sheet.AddComponent<SheetActions>();
+		sheetActions.scoreObject = scoreObject;
+		sheetActions.selections = selections;
+		sheetActions.sheetPlayer = parts.AddComponent<SheetPlayer>();
+		sheetActions.sheetOverlayCamera = new GameObject("Overlay Camera").AddComponent<Camera>();
+		sheetActions.pointerHitCalculator = new GameObject("Pointer").AddComponent<PointerHitCalculator>();
+		var camera = sheetActions.pointerHitCalculator.sheetCamera = new GameObject("Camera").AddComponent<Camera>();
+		camera.orthographicSize = Screen.height / 2f;
+		camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
+		sheetActions.softHighlightController = Wire(Wire(parts.AddComponent<SoftHighlightController>(), "softHighlight", softHighlight), "scoreObject", scoreObject);
+		sheetActions.figureLibraryActions = Wire(parts.AddComponent<FigureLibraryActions>(), "figuresParent", new GameObject("Figures").transform);
+		sheetActions.figuresLibraryScrollRect = parts.AddComponent<ScrollRectWithCustomMouseButton>();
+		sheetActions.menuController = Wire(parts.AddComponent<ToolbarsMenuController>(), "selections", selections);
+		sheetActions.inputContext = new GameObject("Sheet Input").AddComponent<InputContextComponent>();
+		Wire(sheetActions, "selectionModeUnderlay", underlay);
+		sheet.SetActive(true);
+		EngineLoop.RunFrame();
+		return sheetActions;
+	}
+
 	// SheetActions each frame, on a sheet with nothing under the pointer: Shift and the command key
 	// push the range and add modes over the base mode (both: add-range; the add modes show their
 	// underlay) and letting go pops them; Escape takes the toolbar's Delete mode back to Select; a
@@ -298,35 +343,7 @@ public class InputTests : IDisposable
 	public void SheetActionsFollowsTheModeKeysAndEscape()
 	{
 		using var env = new AppTestEnvironment();
-		InputContextManager.ClearContexts();
-		ScoreSettings.LoadDefault();
-		var score = ScoreBuild.New(1);
-		var scoreObject = new GameObject("Score").AddComponent<ScoreObject>();
-		scoreObject.Score = score;
-		// The parts it is wired to stay inactive: their own Start needs the scene's prefabs.
-		var parts = new GameObject("Parts");
-		parts.SetActive(false);
-		var selections = Wire(parts.AddComponent<SelectionsController>(), "scoreObject", scoreObject);
-		selections.Selections = new ScoreSelections(score);
-		var softHighlight = new GameObject("Soft Highlight").AddComponent<SoftHighlightObject>();
-		softHighlight.SpriteRenderer = softHighlight.gameObject.AddComponent<SpriteRenderer>();
-		softHighlight.SpriteRenderer.enabled = false;
-		var underlay = new GameObject("Underlay").AddComponent<SpriteRenderer>();
-		var sheet = new GameObject("Sheet Actions");
-		sheet.SetActive(false);
-		var sheetActions = sheet.AddComponent<SheetActions>();
-		sheetActions.scoreObject = scoreObject;
-		sheetActions.selections = selections;
-		sheetActions.sheetPlayer = parts.AddComponent<SheetPlayer>();
-		sheetActions.pointerHitCalculator = new GameObject("Pointer").AddComponent<PointerHitCalculator>();
-		sheetActions.pointerHitCalculator.sheetCamera = new GameObject("Camera").AddComponent<Camera>();
-		sheetActions.softHighlightController = Wire(parts.AddComponent<SoftHighlightController>(), "softHighlight", softHighlight);
-		sheetActions.figureLibraryActions = parts.AddComponent<FigureLibraryActions>();
-		sheetActions.figuresLibraryScrollRect = parts.AddComponent<ScrollRectWithCustomMouseButton>();
-		sheetActions.inputContext = new GameObject("Sheet Input").AddComponent<InputContextComponent>();
-		Wire(sheetActions, "selectionModeUnderlay", underlay);
-		sheet.SetActive(true);
-		EngineLoop.RunFrame();
+		var sheetActions = SheetActionsOn(ScoreBuild.New(1), out var underlay);
 
 		var states = new List<(SheetActionsUtils.State, bool)>();
 		void Frame(KeyCode key, bool held)
@@ -356,5 +373,137 @@ public class InputTests : IDisposable
 			(SheetActionsUtils.State.Delete, true), (SheetActionsUtils.State.Delete, true), (SheetActionsUtils.State.Select, false),
 			(SheetActionsUtils.State.PressingRightMouse, false), (SheetActionsUtils.State.PressingRightMouse, false),
 			(SheetActionsUtils.State.PressingRightMouse, false), (SheetActionsUtils.State.PressingRightMouse, false), (SheetActionsUtils.State.Select, false) }, states);
+	}
+
+	// Pools that hand out note objects as the note prefabs hold them (a chord's head has only its
+	// collider) and ledger lines, and the sheet's sprites.
+	static void NotePools()
+	{
+		SheetSprites.Instance = new GameObject("Sheet Sprites").AddComponent<SheetSprites>();
+		ScorePools.Initialize();
+		ScorePools.Notes = new ObjectPool<NoteObject>(() =>
+		{
+			var noteObj = new GameObject("Note").AddComponent<NoteObject>();
+			foreach (var (part, renderer) in new[] { ("BodyTransform", "bodyRenderer"), ("EyesTransform", "eyesRenderer"), ("TailTransform", "tailRenderer"), ("TailTopTransform", "tailTopRenderer") })
+			{
+				var partRenderer = new GameObject(part).AddComponent<SpriteRenderer>();
+				partRenderer.transform.SetParent(noteObj.transform, false);
+				Wire(Wire(noteObj, part, partRenderer.transform), renderer, partRenderer);
+			}
+			noteObj.TailTransform.localScale = new Vector3(4, 4, 1);
+			noteObj.ColliderObj = noteObj.gameObject.AddComponent<BoxCollider2D>();
+			return noteObj;
+		}, noteObj => noteObj.gameObject.SetActive(true), noteObj => noteObj.gameObject.SetActive(false));
+		ScorePools.ChordNotes = new ObjectPool<NoteObject>(() =>
+		{
+			var chordObj = new GameObject("Chord").AddComponent<NoteObject>();
+			chordObj.ColliderObj = chordObj.gameObject.AddComponent<BoxCollider2D>();
+			return chordObj;
+		}, chordObj => chordObj.gameObject.SetActive(true), chordObj => chordObj.gameObject.SetActive(false));
+		ScorePools.LinesBehind = new ObjectPool<Transform>(() => new GameObject("Line Behind").AddComponent<SpriteRenderer>().transform,
+			line => line.gameObject.SetActive(true), line => line.gameObject.SetActive(false));
+	}
+
+	// The sheet's objects of staff 0's measures, one at each point, their notes made and laid out by
+	// the sheet's own code, each over its highlight's collider.
+	static List<MeasureObject> StaffObj(ScoreObject scoreObject, params Vector3[] positions)
+	{
+		var staffObj = new GameObject("Staff").AddComponent<StaffObject>();
+		staffObj.MeasureObjects = new List<MeasureObject>();
+		for (int m = 0; m < positions.Length; m++)
+		{
+			var measureObj = new GameObject("Measure").AddComponent<MeasureObject>();
+			measureObj.transform.position = positions[m];
+			measureObj.Measure = scoreObject.Score.AllStaves[0][m];
+			measureObj.MeasureIndex = m;
+			var highlight = new GameObject("Measure Highlight").AddComponent<BoxCollider2D>();
+			highlight.transform.SetParent(measureObj.transform, false);
+			highlight.size = new Vector2(1000, 400);
+			var config = new DynamicValuesConfig { Parent = measureObj.transform };
+			measureObj.NoteObjects = FiguresInstantiator.InstantiateNotesInMeasure(measureObj, m, scoreObject.SheetConfig, config);
+			ScoreCalculations.CalculateDesiredWidthFromNotes(scoreObject.SheetConfig, new[] { measureObj });
+			measureObj.ActualNotesWidth = measureObj.DesiredNotesWidth;
+			var offsetsInY = FiguresVerticalSpacer.GetOffsetsInY(measureObj.Measure.Notes, measureObj.Measure.Clef, scoreObject.SheetConfig);
+			FiguresInstantiator.PositionNotesInMeasure(measureObj, offsetsInY, scoreObject.SheetConfig, config);
+			staffObj.MeasureObjects.Add(measureObj);
+		}
+		scoreObject.UpdateStaffObjectIndexLists();
+		Wire(scoreObject, "staffObjects", new List<StaffObject> { staffObj });
+		return staffObj.MeasureObjects;
+	}
+
+	// A left click at a point of the sheet: a frame for the press, one for the release.
+	static void Click(Vector3 worldPosition)
+	{
+		Input.Device.MousePosition = worldPosition;
+		Input.Device.SetMouseButton(0, true);
+		EngineLoop.RunFrame();
+		Input.Device.SetMouseButton(0, false);
+		EngineLoop.RunFrame();
+	}
+
+	// In Delete mode a click on the middle note of a C-E-G chord deletes that note alone.
+	[Fact]
+	public void AClickOnAChordsNoteHitsThatNote()
+	{
+		using var env = new AppTestEnvironment();
+		var score = ScoreBuild.New(1);
+		var chord = Note.CreateChordedNote(ScoreBuild.N(4, 0));
+		chord.AddToChord(ScoreBuild.N(4, 2));
+		chord.AddToChord(ScoreBuild.N(4, 4));
+		ScoreBuild.Enter(score, 0, 0, chord);
+		var sheetActions = SheetActionsOn(score, out _);
+		NotePools();
+		var chordObj = StaffObj(sheetActions.scoreObject, new Vector3(500, 500))[0][0];
+		sheetActions.ModeToggle(SheetActionsUtils.State.Delete);
+
+		Click(chordObj.ChordNoteObjects.Find(n => n.Note.Pitch.Step == 2).transform.position);
+
+		Assert.Equal(new[] { 4, 0 }, score.AllStaves[0][0, 0].ChordNotes?.ConvertAll(n => n.Pitch.Step));
+		Assert.Contains("SelectionsController.DeselectAllNotes", Assert.Single(EngineLoop.Exceptions).StackTrace);
+	}
+
+	// With a figure of the library chosen by its number key, a click enters it as the model's timed
+	// replacement does: the quarter on measure 2, beat 2, at D5 makes a quarter D5 there; the dot on
+	// measure 1's first half note makes it a dotted half.
+	[Fact]
+	public void ClicksInInsertModeEnterTheChosenLibraryFigures()
+	{
+		using var env = new AppTestEnvironment();
+		var score = ScoreBuild.New(2);
+		ScoreBuild.Enter(score, 0, 0, ScoreBuild.N(2, 0, 5), ScoreBuild.N(2, 0, 5), ScoreBuild.N(4, 0, 5));
+		var expected = new Score(score);
+		expected.ReplaceAtTimeWithOverflow(0, 1, 1f, new List<Note> { ScoreBuild.N(1, 1, 5) }, new float[1]);
+		expected.ReplaceAtTimeWithOverflow(0, 0, 0f, new List<Note> { ScoreBuild.N(3, 0, 5) }, new float[1]);
+		var sheetActions = SheetActionsOn(score, out _);
+		UserSettings.Active = UserSettings.GetDefault();
+		NotePools();
+		var measureObjs = StaffObj(sheetActions.scoreObject, new Vector3(300, 500), new Vector3(1000, 500));
+		// The library's quarter as FiguresInstantiator builds it, and its dot as the menu's prefab
+		// holds it.
+		var library = new GameObject("Figures Content", typeof(RectTransform)).transform;
+		Wire(sheetActions.menuController, "figuresContent", library);
+		var quarter = new GameObject("Quarter", typeof(RectTransform)).AddComponent<DraggableMenuNoteGroup>();
+		quarter.transform.SetParent(library, false);
+		quarter.NoteObjects.Add(FiguresInstantiator.CreateNoteForDraggableNoteGroup(ScoreBuild.N(1, 0), quarter.transform, Vector3.zero, new Vector3(9, 9, 1),
+			sheetActions.scoreObject.SheetConfig, sheetActions.scoreObject.DynamicValuesConfig, LayerMask.NameToLayer("UI"), "Menu Figures"));
+		UnityEngine.Object.Destroy(quarter.NoteObjects[0].GetComponent<Collider2D>());
+		var dot = new GameObject("Dot", typeof(RectTransform)).AddComponent<DraggableMenuDecorator>();
+		dot.transform.SetParent(library, false);
+		dot.Type = DecoratorType.Dot;
+		dot.Decorator = new GameObject("Dot Decorator").AddComponent<DecoratorObject>();
+		dot.Decorator.transform.SetParent(dot.transform, false);
+		Wire(dot.Decorator, "spriteRenderer", dot.Decorator.gameObject.AddComponent<SpriteRenderer>());
+		foreach (var figure in new Component[] { quarter, dot })
+			figure.gameObject.AddComponent<LayoutElement>();
+		EngineLoop.RunFrame();
+
+		Tap(KeyCode.Alpha1);
+		Click(measureObjs[1].transform.position + new Vector3(measureObjs[1].ActualNotesWidth / 4, 2 * sheetActions.scoreObject.SheetConfig.HeightOfNoteSpots));
+		Tap(KeyCode.Alpha2);
+		Click(measureObjs[0][0].transform.position);
+
+		Assert.True(score.Equals(expected));
+		Assert.Equal(new[] { true, true }, EngineLoop.Exceptions.ConvertAll(e => e.StackTrace.Contains("SelectionsController.DeselectAllNotes")));
 	}
 }

@@ -56,6 +56,12 @@ public class FigureLibraryActions : MonoBehaviour
 	private DraggableMenuFigure CreateCopy(DraggableMenuFigure menuFigure)
 	{
 		DraggableMenuFigure copy = Instantiate(menuFigure, figuresParent);
+		// The notes and a decorator's type aren't serialized, so Instantiate leaves them out.
+		if (menuFigure is DraggableMenuNoteGroup noteGroup)
+			for (int i = 0; i < noteGroup.NoteObjects.Count; i++)
+				((DraggableMenuNoteGroup)copy).NoteObjects[i].Note = new Note(noteGroup.NoteObjects[i].Note);
+		else if (menuFigure is DraggableMenuDecorator decorator)
+			((DraggableMenuDecorator)copy).Type = decorator.Type;
 		copy.transform.localRotation = Quaternion.identity;
 		copy.transform.localScale = Vector3.one;
 		copy.transform.SetLayerRecursively(figuresParent.gameObject.layer);

@@ -99,12 +99,14 @@ public class PointerHitCalculator : MonoBehaviour
 
 	/// <summary>
 	/// Of the colliders over the point, the one nearest the camera (lowest z) wins, as with 2D
-	/// physics; on equal z an element wins over the measure it lies in.
+	/// physics; on equal z an element wins over the measure it lies in, and of two elements the one
+	/// whose collider's centre is nearest the point (a chord's note colliders overlap).
 	/// </summary>
 	private static ClickableSheetElement FindElementAt(Vector3 worldPosition)
 	{
 		ClickableSheetElement best = null;
 		float bestZ = float.PositiveInfinity;
+		float bestDistance = float.PositiveInfinity;
 		foreach (Collider2D collider in Physics2D.OverlapPointAll(worldPosition))
 		{
 			// A measure's collider sits on its highlight child, so the element is looked up from
@@ -113,10 +115,12 @@ public class PointerHitCalculator : MonoBehaviour
 			if (element == null)
 				continue;
 			float z = collider.transform.position.z;
-			if (z < bestZ || (z == bestZ && best is MeasureObject && !(element is MeasureObject)))
+			float distance = Vector2.Distance(collider.bounds.center, worldPosition);
+			if (z < bestZ || (z == bestZ && !(element is MeasureObject) && (best is MeasureObject || distance < bestDistance)))
 			{
 				best = element;
 				bestZ = z;
+				bestDistance = distance;
 			}
 		}
 		return best;

@@ -51,8 +51,9 @@ public class StavesDialog : Dialog
     public void OnDeletePartButtonClick()
     {
         // A score keeps at least one part.
-        if (score.Parts.Count > 1)
-            Apply(score.DeletePart(selectedPart), Mathf.Min(selectedPart, score.Parts.Count - 2), 0);
+        int partCount = score.Parts.Count;
+        if (partCount > 1)
+            Apply(score.DeletePart(selectedPart), Mathf.Min(selectedPart, partCount - 2), 0);
     }
 
     public void OnMovePartButtonClick(int direction)

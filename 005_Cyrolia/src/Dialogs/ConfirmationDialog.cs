@@ -15,9 +15,9 @@ public class ConfirmationDialog : Dialog
 	public static event Func<string> GetDefaultConfirmText;
 	public static event Func<string> GetDefaultCancelText;
 
-	public static ConfirmationDialog Create(string text, Action onConfirm = null)
+	public static ConfirmationDialog Create(string text, Action onConfirm = null, Action onCancel = null)
 	{
-		var dialog = (ConfirmationDialog)Dialog.Create("Dialogs/Confirmation Dialog", onConfirm);
+		var dialog = (ConfirmationDialog)Dialog.Create("Dialogs/Confirmation Dialog", onConfirm, onCancel);
 		if (dialog == null)
 		{
 			Debug.Log("Confirmation dialog's question: " + text);
