@@ -112,7 +112,8 @@ public class DevToolsTests : IDisposable
 		Assert.True(held.anyKey);
 	}
 
-	// A seeded run of the fuzzer, one step a frame, through a reproducer in UnityService.Current: a
+	// A seeded run of the fuzzer, one step a frame, through an empty reproducer in UnityService.Current
+	// (seed 14's first pick is a pointer move, before any frame): a
 	// key or the left mouse button is only pressed while up and released while held, paired keys go
 	// down and up together, and its UI button presses reach the pointer at the button's position.
 	[Fact]
@@ -129,7 +130,7 @@ public class DevToolsTests : IDisposable
 		Vector2 buttonPosition = camera.WorldToScreenPoint(buttonObject.transform.position);
 
 		UnityService.Current = new UnityServiceReproducer();
-		UnityEngine.Random.InitState(15);
+		UnityEngine.Random.InitState(14);
 		var generator = new ButtonActionGenerator();
 		var heldKeys = new HashSet<KeyCode>();
 		bool leftHeld = false;

@@ -176,6 +176,8 @@ public class MusicXmlTests
 		typeof(ParserNoteDurationMissingException), "Note duration missing in part A, measure 2, note 3.")]
 	[InlineData("<score-timewise>" + PartListA + "<measure number=\"1\"><part id=\"A\">" + FirstAttributes + "</part></measure><measure number=\"2\"><part/></measure></score-timewise>",
 		typeof(ParserTimewisePartIdMissingException), "Part attributes missing in measure 2.")]
+	[InlineData("<score-timewise>" + PartListA + "<measure number=\"1\"><part id=\"A\">" + FirstAttributes + "</part></measure><measure number=\"2\"/></score-timewise>",
+		typeof(ParserTimewisePartsMissingException), "No parts in measure 2.")]
 	[InlineData("<score-partwise><part id=\"P1\"/></score-partwise>", typeof(ParserPartListMissingException), "The score has no part list.")]
 	public void MissingDataTheImporterNeedsRaisesParserExceptions(string xml, System.Type exception, string message)
 	{

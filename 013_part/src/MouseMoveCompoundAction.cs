@@ -12,8 +12,9 @@ public class MouseMoveCompoundAction : IEnumerable<ISimulatedAction>
 
     public IEnumerator<ISimulatedAction> GetEnumerator()
     {
-        // The start is read when the move is played, not when it was built.
-        Vector2 start = UnityService.mousePosition;
+        // The start is read when the move is played, not when it was built; before any step has
+        // added a frame, it is where the first frame puts the pointer.
+        Vector2 start = ((UnityServiceReproducer)UnityService.Current).Index < 0 ? FrameInputData.GetInitializedFrame().mousePosition : UnityService.mousePosition;
         Vector2 end = new Vector2(Random.Range(0f, Screen.width), Random.Range(0f, Screen.height));
         int steps = Random.Range(1, MaxSteps + 1);
         for (int i = 1; i <= steps; i++)
