@@ -37,7 +37,7 @@ public class ChooseColorDialog : Dialog
 
         gridAllNotes.constraintCount = numberOfGridColumns;
         int allNotesPadding = paddingParent.padding.left + paddingParent.padding.right;
-        gridAllNotes.cellSize.Set(
+        gridAllNotes.cellSize = new Vector2(
             (allNotesParent.parent as RectTransform).rect.width - allNotesPadding, gridAllNotes.cellSize.y);
 
         CreateAllNoteColors(insertNoColor);
@@ -56,9 +56,9 @@ public class ChooseColorDialog : Dialog
         // With the no-colour slot, swatch i shows palette colour i - 1 because slot 0 is the
         // no-colour entry.
         int colorOffset = insertNoColor ? 1 : 0;
-        // The loop runs Colors.Length times, so adding the no-colour slot drops the last palette
-        // colour from the grid.
-        for (int i = 0; i < NoteColors.Colors.Length; ++i)
+        // The loop runs once more when the no-colour slot is added, so every palette colour stays
+        // in the grid.
+        for (int i = 0; i < NoteColors.Colors.Length + colorOffset; ++i)
         {
             GameObject simpleNoteColor = Instantiate(simpleNoteColorPrefab);
             simpleNoteColor.transform.SetParent(allNotesParent, false);
