@@ -36,7 +36,7 @@ public class Composer : MonoBehaviour
 
         // Stays null when the stored path was null or CreateEmptyScore ran, so the next save
         // creates a new project instead of overwriting.
-        projectScorePath = Overlord.ProjectScorePath;
+        projectScorePath = didLoadProjectScore ? Overlord.ProjectScorePath : null;
         // Remembered so SaveScore can tell whether the title changed and the project folder must
         // be renamed.
         scoreTitle = scoreObject.Score.Title;
@@ -161,9 +161,9 @@ public class Composer : MonoBehaviour
                 SaveLoad.SaveScore(score, path);
             }
 
-            // A null score reaches CreateScore and is ignored there, yet this still returns true.
+            // A null score reaches CreateScore and is ignored there, so this returns false for it.
             CreateScore(score);
-            return true;
+            return score != null;
         }
         catch (Exception e)
         {
