@@ -339,8 +339,19 @@ public class ContextMenuActions
         );
 
         // Changes are cleared after copying so the change set covers only the deletion.
-        scoreObject.Score.ClearChanges();
-        scoreObject.Score.DeleteNotes(selectedNoteIndexes);
+        try {
+            scoreObject.Score.ClearChanges();
+
+            if(!scoreObject.Score.DeleteNotes(selectedNoteIndexes)) {
+                return;
+            }
+        }
+        catch (NoteTooShortException ex) {
+            UndoSystem.DiscardChanges(scoreObject.Score, scoreObject.Score.CalculateMeasureChanges());
+            scoreObject.RestoreNoteReferences();
+            NotificationSystem.Notify(ex.exceptionString, NotificationType.Error);
+            return;
+        }
 
         // Deleting notes reports the indexes it changed; the cursor goes to the first changed note
         // on the first staff that has one.
