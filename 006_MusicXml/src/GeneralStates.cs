@@ -95,7 +95,7 @@ public class GeneralStates : StateController
             // The hit may already have been invalidated by another action, in which case release
             // opens no menu.
             if (!sheetActions.originalPointerHit.IsValid)
-                return SheetActionsUtils.State.None;
+                return sheetActions.GetCurrentSelectionMode();
 
             // Select element
             if (sheetActions.originalPointerHit.PointerHitType == SheetActionsUtils.PointerHitType.SheetMeasure)
