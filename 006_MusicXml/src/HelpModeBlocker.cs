@@ -102,6 +102,13 @@ public class HelpModeBlocker : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 
 	public void OnPointerUp(PointerEventData eventData)
 	{
+		// A release that arrives before the pending press is handled waits for that press first.
+		if (delayedPointerDown != null)
+		{
+			StartCoroutine(DelayedPointerUp(eventData));
+			return;
+		}
+
 		GameObject pointerUpObject = RaycastObjectUnderBlocker(eventData);
 		// A click counts only when press and release hit the same object.
 		if (pointerUpObject == pointerDownObject)
@@ -131,6 +138,14 @@ public class HelpModeBlocker : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 
 		pointerDownObject = null;
 		pointerDownObjects.Clear();
+	}
+
+	private IEnumerator DelayedPointerUp(PointerEventData eventData)
+	{
+		while (delayedPointerDown != null)
+			yield return null;
+
+		OnPointerUp(eventData);
 	}
 
 	public void OnBeginDrag(PointerEventData eventData)
