@@ -9,12 +9,12 @@ public abstract class HelpModeHitHandler : MonoBehaviour
 	[SerializeField] private HelpModeBlocker helpModeBlocker;
 
 	/// <summary>
-	/// The getter returns the serialized field and the setter tracks _isEnabled, so subscription
-	/// state follows _isEnabled, not the getter.
+	/// The getter and the setter both use _isEnabled, so the reported state matches the
+	/// subscription state.
 	/// </summary>
 	public bool IsEnabled
 	{
-		get { return isEnabled; }
+		get { return _isEnabled; }
 		set
 		{
 			// The guard keeps HandleHit from being subscribed twice.
@@ -35,9 +35,9 @@ public abstract class HelpModeHitHandler : MonoBehaviour
 		if (helpModeBlocker == null)
 			helpModeBlocker = GetComponent<HelpModeBlocker>();
 
-		// Awake subscribes when the serialized flag is on but leaves _isEnabled unchanged; both
-		// start as true.
-		if (IsEnabled)
+		// Awake copies the serialized flag into _isEnabled and subscribes when it is on.
+		_isEnabled = isEnabled;
+		if (_isEnabled)
 			helpModeBlocker.HitObjectEvent += HandleHit;
 
 		helpModeBlocker.HelpModeExitEvent += OnHelpModeExit;
