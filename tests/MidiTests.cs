@@ -86,6 +86,10 @@ public class MidiTests : IDisposable
 		Assert.Equal(2, drums.Count);
 		Assert.Equal(new[] { false, false, true }, drums[0].Notes.Select(n => n.IsRest));
 		Assert.Equal((2, 0, 0), PitchOf(drums[0].Notes[0]));
+
+		// A chord's shorter note that has ended before the next onset keeps its own length.
+		var notes = ImportFile(WriteMidi(("Piano", 1, 0, new[] { (60, 0f, 1f), (64, 0f, 2f), (67, 1.5f, 1.5f) }))).Parts[0].Staves[0].Measures[0].Notes;
+		Assert.Equal(new[] { 1f, .5f, .5f, 1f }, notes.Select(n => n.Length.Value));
 	}
 
 	// 90 bpm rounded to the nearest microsecond, as most writers store it, reads 89.99995 bpm: it is

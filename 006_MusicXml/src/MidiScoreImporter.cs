@@ -439,7 +439,13 @@ public static class MidiScoreImporter
 						var timeSinceEventStarted = noteOnEvent.AbsoluteTime - evt.Time;
 						for(int j = pendingEvents.Count - 1; j >= 0; j--)
 						{
-							SlicePendingEvent(pendingEvents, j, eventsToAdd, timeSinceEventStarted, minNoteLengthInTicks);
+							if(noteOnEvent.AbsoluteTime >= pendingEvents[j].EndTime)
+							{
+								eventsToAdd.Add(pendingEvents[j]);
+								pendingEvents.RemoveAt(j);
+							}
+							else
+								SlicePendingEvent(pendingEvents, j, eventsToAdd, timeSinceEventStarted, minNoteLengthInTicks);
 						}
 						break;
 					}
