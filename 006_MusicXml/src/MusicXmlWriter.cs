@@ -259,7 +259,7 @@ public static class MusicXmlWriter
                         }
                     }
                     writeLine(sb, indent, "<type>" + note.Type + "</type>");
-                    if(note.NDots > 0)
+                    for(int d = 0; d < note.NDots; d++)
                     {
                         writeLine(sb, indent, "<dot />");
                     }
