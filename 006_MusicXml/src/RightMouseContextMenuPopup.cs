@@ -75,7 +75,11 @@ public class RightMouseContextMenuPopup : MonoBehaviour, IPointerEnterHandler
         if( subMenu != null )
         {
             Destroy( subMenu.gameObject );
+            subMenu = null;
         }
+
+        RestoreColors();
+        SelectedItem = null;
     }
 
     /// <summary>
