@@ -243,7 +243,7 @@ public class DevToolsTests : IDisposable
 		var text = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(folder, "TestCreator"), "_TEST_(*).txt")));
 		Directory.Delete(folder, true);
 
-		Assert.StartsWith("\t[Test]\n\tpublic void _METHOD_NAME_()\n\t{\n\t\tScore expectedScore = Score.GetInitializedScore();\n\t\tscore.Parts = new List<Part> {", text);
+		Assert.StartsWith("\t[Test]\n\tpublic void _METHOD_NAME_()\n\t{\n\t\tScore expectedScore = Score.GetInitializedScore();\n\t\texpectedScore.Parts = new List<Part> {", text);
 		// The chord's notes come as the chord holds them; each one nests a tab deeper, as written.
 		Assert.Contains("\t\t\t\t\t\t\tUT.GetMeasure(new TimeSignature(4,4), 60, new List<Note> {\n" +
 			"\t\t\t\t\t\t\t\tUT.GetNote(1f, pitch: new Pitch(octave: 5, step: 2, alter: 1)),\n" +

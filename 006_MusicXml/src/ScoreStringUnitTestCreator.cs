@@ -33,7 +33,7 @@ public static class ScoreStringUnitTestCreator
     private static void CreateMeasureStrings(StringBuilder sb, Score score)
     {
         int n = 1;
-        sb.AppendLine(CreateTabs(++n) + "score.Parts = new List<Part> {");
+        sb.AppendLine(CreateTabs(++n) + "expectedScore.Parts = new List<Part> {");
         foreach (var part in score.Parts)
         {
             sb.AppendLine(CreateTabs(++n) + "new Part {");
