@@ -102,6 +102,7 @@ public class ScreenshotsExporter : MonoBehaviour
 
 		ScreenshotTakerPlayMode screenShotTaker = new ScreenshotTakerPlayMode(screenshotCamera, screenShotWidth, screenShotHeight);
 		List<byte[]> jpgPages = new List<byte[]>();
+		List<Vector2Int> jpgPageSizes = new List<Vector2Int>();
 
 		// The usable page height after removing both margins.
 		float heightLimit = sheetWorldHeight - (topMarginInReallife + bottomMarginInReallife);
@@ -247,10 +248,10 @@ public class ScreenshotsExporter : MonoBehaviour
 
 			byte[] jpgImage = screenShotTaker.TakeScreenShot(ImageFormat.JPG);
 			jpgPages.Add(jpgImage);
+			jpgPageSizes.Add(new Vector2Int(screenShotWidth, screenShotHeight));
 
 			// Reset the camera to its initial size
-			if (shrinkScore && lineIndex == 1)
-				screenshotCamera.orthographicSize = sheetWorldHeightReallifeRatio * sheetWorldWidth / set_sheetWorldWidth;
+			screenshotCamera.orthographicSize = sheetWorldHeightReallifeRatio * sheetWorldWidth / set_sheetWorldWidth;
 
 			int firstMeasureInThisLineIndex = firstMeasureOnPageIndex;
 			// Hides again the lines shown for this page, starting from the page's first measure.
@@ -286,8 +287,8 @@ public class ScreenshotsExporter : MonoBehaviour
 
 			for (int i = 0; i < jpgPages.Count; i++)
 			{
-				// Every page uses the final texture size, even pages taken before it was enlarged.
-				pdfDoc.AddImage(screenShotWidth, screenShotHeight, jpgPages[i], true);
+				// Every page uses the texture size it was taken with.
+				pdfDoc.AddImage(jpgPageSizes[i].x, jpgPageSizes[i].y, jpgPages[i], true);
 			}
 
 			byte[] pdfDocFinal = pdfDoc.GetFinalDocument();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's value types: Vector2, Vector3, Quaternion, Rect, Bounds.
+// Stand-in for UnityEngine's value types: Vector2, Vector2Int, Vector3, Quaternion, Rect, Bounds.
 using System;
 
 namespace UnityEngine
@@ -38,6 +38,13 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Vector2 v && Equals(v);
 		public override int GetHashCode() => HashCode.Combine(x, y);
 		public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
+	}
+
+	[Serializable]
+	public struct Vector2Int
+	{
+		public int x, y;
+		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
 	}
 
 	[Serializable]
