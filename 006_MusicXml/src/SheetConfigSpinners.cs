@@ -55,6 +55,7 @@ public static class SheetConfigSpinners
 
              return value;
          });
+        clefTypeSpinner.OnValueChanged += _ => onValueChanged?.Invoke();
 
         // The octave change is limited to -1, 0 or 1. Any other value makes the label formatter
         // throw.
@@ -71,6 +72,7 @@ public static class SheetConfigSpinners
                 -1 => Language.Get("clef-octave-change-lower"),
                 _ => throw new Exception($"Unknown {n.GetType()} {n}")
             });
+        octaveChangeSpinner.OnValueChanged += _ => onValueChanged?.Invoke();
     }
 
     public static void ConfigTimeSignatureSpinners(NumberSpinner upperSpinner, NumberSpinner lowerSpinner,
