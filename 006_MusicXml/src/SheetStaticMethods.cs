@@ -806,8 +806,7 @@ public static class SheetStaticMethods
         // Destroy decorators and fix indexes in new selections
         foreach (var decorator in decorators)
         {
-            // Null entries are skipped here, but the staff and cursor lookups after the loop read
-            // every entry.
+            // Null entries are skipped here and in the staff and cursor lookups after the loop.
             if (decorator == null) continue;
 
             if (selections.IsDecoratorSelected(decorator)) selections.DeselectDecorator(decorator);
@@ -864,10 +863,10 @@ public static class SheetStaticMethods
         }
 
         // Get lowest staffIndex of selections
-        var firstChangedStaff = decorators.Map(decorator => decorator.NoteObject.NoteIndex.StaffIndexInScore).Min();
-        // The cursor takes the lowest staff touched and the note position of the last decorator in
-        // the list.
-        var cursorNoteIndex = new GlobalNoteIndex(firstChangedStaff, decorators.Last().NoteObject.NoteIndex.NoteIndexStruct);
+        var firstChangedStaff = decorators.Where(decorator => decorator != null).Select(decorator => decorator.NoteObject.NoteIndex.StaffIndexInScore).Min();
+        // The cursor takes the lowest staff touched and the note position of the last non-null
+        // decorator in the list.
+        var cursorNoteIndex = new GlobalNoteIndex(firstChangedStaff, decorators.Last(decorator => decorator != null).NoteObject.NoteIndex.NoteIndexStruct);
 
         // When no dot was removed, the note layout is unchanged, so a pitch reload with tie and
         // slur processing is enough. Removing a dot needs a full reload and a fresh selection.
