@@ -403,9 +403,12 @@ public class SideMenuController : MonoBehaviour, IInputMapper
                 Language.Get("save-changes-yes"),
                 Language.Get("save-changes-no"),
                 isFirstChoice => {
-                    if (isFirstChoice)
+                    if (isFirstChoice) {
                         SaveScore(doToggleMenu: false);
-                    // Runs even if saving failed or was declined.
+                        if (UndoSystem.HasUnsavedChanges())
+                            return;
+                    }
+                    // Runs when saving succeeded or was declined.
                     action();
                 });
         } else {
@@ -424,8 +427,11 @@ public class SideMenuController : MonoBehaviour, IInputMapper
                 Language.Get("save-changes-yes"),
                 Language.Get("save-changes-no"),
                 isFirstChoice => {
-                    if (isFirstChoice)
+                    if (isFirstChoice) {
                         SaveScore(doToggleMenu: false);
+                        if (UndoSystem.HasUnsavedChanges())
+                            return;
+                    }
                     action();
                 });
         } else {
@@ -506,7 +512,7 @@ public class SideMenuController : MonoBehaviour, IInputMapper
         // Snaps a running tween to its end state before the tween is rebuilt at the new width.
         if (sidebarOpenTween != null && sidebarOpenTween.IsPlaying()) {
             if (sidebarOpenTween.isBackwards)
-                sidebarOpenTween.Rewind(skipDelay: true);
+                sidebarOpenTween.Rewind(includeDelay: true);
             else
                 sidebarOpenTween.Complete();
         }

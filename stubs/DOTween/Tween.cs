@@ -70,8 +70,8 @@ namespace DG.Tweening
             if (autoKill && !nested) Kill();
         }
 
-        // There are no delays here, so skipDelay changes nothing.
-        public void Rewind(bool skipDelay = true) {
+        // There are no delays here, so includeDelay changes nothing.
+        public void Rewind(bool includeDelay = true) {
             if (!active) return;
             position = 0f;
             Apply(position);
