@@ -112,6 +112,8 @@ public static class SideMenuMethods {
 	/// Returns the label of the Save entry, or null when there is none among the built labels.
 	/// </summary>
 	public static TextMeshProUGUI GetSaveLabel (SideMenuEntryType[] menuEntries, Transform menuParent) {
+		var isUnlocked = Userdata.HasFeature(AppFeatures.FullVersion);
+
 		var textMeshLabels = menuParent.GetComponentsInChildren<TextMeshProUGUI>();
 
 		int menuEntriesIndex = 0;
@@ -119,9 +121,9 @@ public static class SideMenuMethods {
 
 		while (menuParentIndex < textMeshLabels.Length) {
 
-			// Unlike LocalizeEntries this skips only separators, so with the full version and an
-			// Unlock entry before Save the indices drift apart.
-			while (menuEntries[menuEntriesIndex] == SideMenuEntryType.Separator)
+			// Like LocalizeEntries this skips separators and entries hidden in the full version,
+			// so the indices stay aligned with the built labels.
+			while (menuEntries[menuEntriesIndex] == SideMenuEntryType.Separator || (isUnlocked && !isEnabledInFullVersion(menuEntries[menuEntriesIndex])))
 				menuEntriesIndex++;
 
 			if (menuEntries[menuEntriesIndex] == SideMenuEntryType.Save) {
