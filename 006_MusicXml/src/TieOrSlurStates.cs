@@ -170,6 +170,7 @@ public class TieOrSlurStates : StateController {
 			bool validDragX = posFromStart.x * posFromStart.x > sheetActions.distToCheckIfValidDragMenuNote;
 			bool validDragY = posFromStart.y * posFromStart.y > sheetActions.distToCheckIfValidDragMenuNote;
 			if(validDragX || validDragY) {
+				DeleteAndDisableTemporaryTieOrSlur();
 				return StopAddingConnection(false);
 			}
 		}
