@@ -43,9 +43,9 @@ public static class ColliderExtensions {
             }
             if (result.Length > 0) {
                 if (isValid != null) {
-                    // A caller-supplied isValid replaces the self filter; the loop below skips the
-                    // collider itself anyway.
-                    nearColliders = result.Filter(isValid);
+                    // A caller-supplied isValid is applied together with the self filter, so the
+                    // collider itself never counts as a hit.
+                    nearColliders = result.Filter(c => c != collider && isValid(c));
                 } else {
                     nearColliders = result.Filter(c => c != collider);
                 }
