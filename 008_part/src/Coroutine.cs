@@ -138,7 +138,7 @@ public class Coroutine<T> {
                 result = (T)space;
             } else {
                 // Block intermediate results.
-                while (!IsRunning) {
+                while (!IsRunning && !HasEnded) {
                     yield return null;
                 }
             }
