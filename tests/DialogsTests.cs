@@ -364,6 +364,13 @@ public class DialogsTests : IDisposable
 
 		browser.Types.value = 1;
 		Assert.Equal(new[] { "a-dir", "b-dir", "a.mid", "c.xml", "b.xml" }, browser.Names);
+
+		// A refresh after the shown folder went with its parent shows the nearest folder left.
+		foreach (string folder in new[] { "a-dir", "a-dir", "inner", "inner" })
+			browser.Line(folder).OnPointerClick(null);
+		Directory.Delete(Path.Combine(browser.Root, "a-dir"), true);
+		browser.Types.value = 0;
+		Assert.Equal(browser.Root, browser.Path_.text);
 	}
 
 	// A double click opens a folder; back and forward walk the history and are enabled only where

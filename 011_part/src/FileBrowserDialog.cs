@@ -401,7 +401,7 @@ public class FileBrowserDialog : Dialog
 		}
 		for (int i = 0; i < extensions.Length; i++)
 		{
-			if (fileName.EndsWith(extensions[i]))
+			if (fileName.EndsWith(extensions[i], StringComparison.OrdinalIgnoreCase))
 			{
 				return fileName;
 			}
@@ -529,8 +529,24 @@ public class FileBrowserDialog : Dialog
 				if (!Directory.Exists(currentDirectory.FullName))
 				{
 					// If the directory disappeared, for example when the watcher reported its
-					// deletion, the view moves up to the parent.
-					OpenDirectory(currentDirectory.Parent);
+					// deletion, the view moves up to the nearest existing parent.
+					DirectoryInfo parent = currentDirectory.Parent;
+					while (parent != null && !Directory.Exists(parent.FullName))
+					{
+						parent = parent.Parent;
+					}
+					if (parent == null)
+					{
+						parent = new DirectoryInfo(GetDefaultPath());
+					}
+					if (Directory.Exists(parent.FullName))
+					{
+						OpenDirectory(parent);
+					}
+					else
+					{
+						currentDirectory_Infos.Clear();
+					}
 				}
 				else
 				{
