@@ -118,7 +118,7 @@ public class Measure : IEquatable<Measure>
         // is split at the time and a rest of the overshoot is inserted, so the replacement starts
         // exactly on a note boundary.
         float overshoot = currentTime - timeInMeasure;
-        if (overshoot > 0) {
+        if (overshoot > Eps) {
             Note precedingNote = Notes[index - 1];
             var newNotes = new List<Note>();
             DivideTimeIntoNotes(currentTime - precedingNote.Length.Value, timeInMeasure, newNotes, precedingNote.IsRest ? null : precedingNote);
