@@ -164,7 +164,7 @@ public class Note : IEquatable<Note> {
         else {
             if (otherNote.IsChord)
                 return false;
-            return Pitch.Equals(otherNote.Pitch);
+            return Pitch == null ? otherNote.Pitch == null : Pitch.Equals(otherNote.Pitch);
         }
     }
 
@@ -220,10 +220,14 @@ public class Note : IEquatable<Note> {
     }
     
     /// <summary>
-    /// As in Measure, the chord list hashes by reference, so the hash does not follow Equals for
-    /// chords.
+    /// Chord members are hashed in order, so the hash follows Equals for chords.
     /// </summary>
     public override int GetHashCode() {
+        int chordHash = 0;
+        if (IsChord) {
+            for (int i = 0; i < ChordNotes.Count; ++i)
+                chordHash = chordHash * 92821 + ChordNotes[i].GetHashCode();
+        }
         return
             (((((((92821 + Length.GetHashCode()) 
                 * 92821 + (Pitch != null ? Pitch.GetHashCode() : 0)) 
@@ -232,7 +236,7 @@ public class Note : IEquatable<Note> {
                 * 92821 + IsStartOfTie.GetHashCode()) 
                 * 92821 + IsEndOfSlur.GetHashCode()) 
                 * 92821 + IsStartOfSlur.GetHashCode()) 
-                * 92821 + (IsChord ? ChordNotes.GetHashCode() : 0);
+                * 92821 + chordHash;
     }
 
     public override string ToString() {
