@@ -66,7 +66,7 @@ public class TimeSignature : IEquatable<TimeSignature>
     public float BeatSubUnitLength()
     {
         // In compound meters a sub-unit is one written beat; otherwise it is half a beat.
-        if (NBeats % 3 == 0)
+        if (NBeats != 3 && NBeats % 3 == 0)
         {
             return BeatValue;
         }
