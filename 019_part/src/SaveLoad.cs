@@ -41,8 +41,8 @@ public static class SaveLoad
             string[] scorePaths = UnifiedIO.Directory.GetDirectories(scoresPath, null, SearchOption.TopDirectoryOnly);
             foreach (string scorePath in scorePaths)
             {
-                // Compares against the full directory path as returned, not only the folder name.
-                if (strippedTitle == stripDigitsAfterSeparator(scorePath))
+                // Compares against the folder name only, not the full directory path.
+                if (strippedTitle == stripDigitsAfterSeparator(Path.GetFileName(scorePath)))
                 {
                     scoreTitleCount++;
                 }
