@@ -57,8 +57,9 @@ public class ProjectsTests : IDisposable
 	public void ListHoldsOnlyFoldersWithAScoreFileAndRebuildsMissingMeta()
 	{
 		var meta = SaveNew("Etude");
-		SaveNew("Sonata");
+		var broken = SaveNew("Sonata");
 		File.Delete(meta.MetaFilePath);
+		File.WriteAllText(broken.MetaFilePath, "{");
 		Directory.CreateDirectory(Path.Combine(root, "Empty folder"));
 
 		var metas = ScoreProjectManager.LoadAllProjectMetas();

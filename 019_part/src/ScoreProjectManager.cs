@@ -148,12 +148,22 @@ public static class ScoreProjectManager
 				if (File.Exists(metaFilePath))
 				{
 					// Dates are taken from the score file, not from the meta file.
-					projectMeta = JsonConvert.DeserializeObject<ProjectMeta>(File.ReadAllText(metaFilePath));
-					projectMeta.ModificationDate = File.GetLastWriteTime(scoreFilePath);
-					projectMeta.CreationDate = File.GetCreationTime(scoreFilePath);
+					try
+					{
+						projectMeta = JsonConvert.DeserializeObject<ProjectMeta>(File.ReadAllText(metaFilePath));
+					}
+					catch (Exception e)
+					{
+						Debug.LogWarning(e.ToString());
+					}
+					if (projectMeta != null)
+					{
+						projectMeta.ModificationDate = File.GetLastWriteTime(scoreFilePath);
+						projectMeta.CreationDate = File.GetCreationTime(scoreFilePath);
+					}
 				}
 
-				// With no meta file, the score is loaded to rebuild one; a score that fails to
+				// With no usable meta file, the score is loaded to rebuild one; a score that fails to
 				// load is logged and left out of the list.
 				if (projectMeta == null)
 				{
