@@ -91,7 +91,7 @@ public static class FiguresInstantiator
                 GameObject.Destroy(noteObj.GetComponent<Collider2D>());
             }
 
-            if (draggableNoteGroup.NoteObjects.Count > 1) {
+            if (draggableNoteGroup.NoteObjects.Count > 1 || isSingleNoteWithBeam) {
                 SetupBeamsInDraggableNoteGroup(draggableNoteGroup.NoteObjects, dynamicConfig.Skinner,
                     layer, layerStr, draggableNoteGroup.transform, true);
             }
