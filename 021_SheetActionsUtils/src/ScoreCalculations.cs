@@ -132,9 +132,9 @@ public static class ScoreCalculations
                 
                 for (int i = 0; i < measuresColumn.Length; i++)
                 {
-                    // Only the last measure's desired width is kept and then applied to every
+                    // The largest measure's desired width is kept and then applied to every
                     // measure.
-                    desiredNoteWidth = measuresColumn[i].CalculateDesiredWidthFromNotes(sheetConfig, (note, _) => note.Length.Value * noteDistanceMultiplier);
+                    desiredNoteWidth = Mathf.Max(desiredNoteWidth, measuresColumn[i].CalculateDesiredWidthFromNotes(sheetConfig, (note, _) => note.Length.Value * noteDistanceMultiplier));
                 }
             }
         }
