@@ -1552,7 +1552,7 @@ public class ScoreObject : MonoBehaviour
         }
 
         var partNameLength = 0f;
-        if (showsPartNames)
+        if (showsPartNames && SheetConfig.DrawPartName)
         {
             var staffObjectIndex2 = staffIndexToStaffObjectIndexList[staffIndexInScore];
             var indexOfMeasureLine2 =
