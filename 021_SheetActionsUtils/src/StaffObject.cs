@@ -58,12 +58,14 @@ public class StaffObject : MonoBehaviour {
 
   /// <summary>
   /// Returns the trailing backgrounds beyond nMeasureLines to the pool; a zero or negative excess
-  /// does nothing. Children stay parented here.
+  /// does nothing. Returned children are unparented from here.
   /// </summary>
   public void DeleteExcessStaffBackgrounds(int nMeasureLines) {
     int excessBackgrounds = StaffBackgroundsParent.childCount - nMeasureLines;
     for (int i = excessBackgrounds; i > 0; i--) {
-      ScorePools.StavesTextures.AddWithoutDeactivating(StaffBackgroundsParent.GetChild(StaffBackgroundsParent.childCount - i));
+      Transform t = StaffBackgroundsParent.GetChild(StaffBackgroundsParent.childCount - i);
+      ScorePools.StavesTextures.AddWithoutDeactivating(t);
+      t.SetParent(null);
     }
   }
 
