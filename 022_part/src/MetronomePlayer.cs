@@ -49,9 +49,9 @@ public class MetronomePlayer : MonoBehaviour {
     }
 
     IEnumerator PlayMetronome(TimeSignature ts, float bpm, float startingTime, float endingTime) {
-        // Rounds the start to the nearest beat index. With BeatValue 1 and startingTime 2.3, this
-        // gives beat 2 and 0.7 left until the next boundary.
-        int currentBeat = (int)(startingTime / ts.BeatValue + 0.5f);
+        // Rounds the start up to the next beat index. With BeatValue 1 and startingTime 2.3, this
+        // gives beat 3 and 0.7 left until the next boundary.
+        int currentBeat = Mathf.CeilToInt(startingTime / ts.BeatValue);
         // The outer modulo makes this 0 when the start falls exactly on a beat, so that beat ticks
         // at once.
         float timeUntilNextBeat = (ts.BeatValue - startingTime % ts.BeatValue) % ts.BeatValue;
