@@ -201,6 +201,7 @@ public class SheetPlayer : MonoBehaviour
         // hold still during a count-off.
         isCountingOff = DoCountdown;
 
+        StopPlay();
         routine = StartCoroutine(PlayScoreRoutine(startMeasureIndex, startTimeInMeasure, endMeasureIndex, endTimeInMeasure));
 
         Events.Raise(new SheetPlayerPlayEvent());
