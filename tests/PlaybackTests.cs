@@ -71,6 +71,13 @@ public class PlaybackTests
 		List<string> played = Play(score, 0.25f, 0, 1f, 1, 1f);
 
 		Assert.Equal(new[] { "1: 0.1 2", "3: 1.0 1", "4: end" }, played);
+
+		// A range ending inside a measure with a repeat end ends there as well.
+		Measure repeatEnd = M(60, N(2, 4, 4), N(2, 4, 5));
+		repeatEnd.HasRepeatEnd = true;
+		var ending = System.Threading.Tasks.Task.Run(() => Play(ScoreOf(repeatEnd), 0.25f, 0, 0f, 0, 1f));
+		Assert.True(ending.Wait(5000));
+		Assert.Equal(new[] { "0: 0.0 1", "1: end" }, ending.Result);
 	}
 
 	// With looping on, a repeat end on the range's last measure does not jump back: the range

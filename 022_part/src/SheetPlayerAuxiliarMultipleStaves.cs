@@ -242,7 +242,8 @@ public class SheetPlayerAuxiliarMultipleStaves
 
 						if (measureIndex == playingIndexes.EndMeasureIndex &&
 						    timeInMeasure + 0.0001f >= playingIndexes.EndMeasureTime &&
-						    !score.AllStaves[staffIndexInScore].Measures[measureIndex].HasRepeatEnd)
+						    (!score.AllStaves[staffIndexInScore].Measures[measureIndex].HasRepeatEnd ||
+						     playingIndexes.EndMeasureTime + 0.0001f < measure.TimeSignature.Length()))
 						{
 							reachedEnd = true;
 							break;
@@ -332,16 +333,16 @@ public class SheetPlayerAuxiliarMultipleStaves
 		// staffIndexInScore, so every staff is taken to have the same measure count.
 		if (measureIndex > score.AllStaves[0].Measures.Count - 1) measureIndex = score.AllStaves[0].Measures.Count - 1;
 
-		if (timeInMeasure > playingIndexes.EndMeasureTime)
+		if (measureIndex == playingIndexes.EndMeasureIndex)
 		{
-			if (measureIndex == playingIndexes.EndMeasureIndex)
+			if (timeInMeasure > playingIndexes.EndMeasureTime)
 			{
 				timeInMeasure = playingIndexes.EndMeasureTime;
 			}
-			else
-			{
-				timeInMeasure = score.AllStaves[0].Measures[measureIndex].TimeSignature.Length();
-			}
+		}
+		else
+		{
+			timeInMeasure = Math.Min(timeInMeasure, score.AllStaves[0].Measures[measureIndex].TimeSignature.Length());
 		}
 
 		measure = score.AllStaves[staffIndexInScore].Measures[measureIndex];
