@@ -68,6 +68,7 @@ public class VoicePlayer : MonoBehaviour, ISoundPlayer
 		StopAllSounds();
 		StopAllCoroutines();
 		activePitchesDictionary.Clear();
+		audioSourcesInUse.Clear();
 	}
 
 	public void Play(Pitch pitch, float duration = -1, float fadeDuration = defaultFadeDuration,
