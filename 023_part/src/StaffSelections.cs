@@ -171,6 +171,7 @@ public class StaffSelections
                 selectionsInNote = new SortedList<int, NoteIndex>();
                 selectionsInMeasure[iNote] = selectionsInNote;
             }
+            selectionsInNote.Clear();
             selectionsInNote[-1] = new NoteIndex(measureIndex, iNote, -1);
         }
     }
