@@ -11,9 +11,9 @@ public class SoundsPlayer : MonoBehaviour
 
     void Awake()
     {
-        // Static methods use the first instance; before any Awake, instance is null and they
+        // Static methods use the first live instance; before any Awake, instance is null and they
         // throw.
-        if (ReferenceEquals(instance, null))
+        if (instance == null)
         {
             instance = this;
             for (var i = 0; i < StartingPoolSize; i++)
