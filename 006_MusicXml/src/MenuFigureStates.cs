@@ -551,13 +551,13 @@ public class MenuFigureStates : StateController {
             else if (dragDecorator.Type == DecoratorType.Dot) {
                 NoteObject noteObject = measureObject.NoteObjects[hoverData.NoteIndexInMeasure];
                 if (noteObject.IsChord) {
-                    float num, num2;
-                    FiguresInstantiator.CalculateValuesForDotOffsetX(noteObject, sheetActions.scoreObject.SheetConfig, ScoreSettings.Active.UseRhythmicSheet, out num, out num2);
+                    float dotOffsetForBaseNotes, dotOffsetForMovedNotes;
+                    FiguresInstantiator.CalculateValuesForDotOffsetX(noteObject, sheetActions.scoreObject.SheetConfig, ScoreSettings.Active.UseRhythmicSheet, out dotOffsetForBaseNotes, out dotOffsetForMovedNotes);
                     NoteObject currentWichDraggedNoteIsOn = noteObject.ChordNoteObjects[hoverData.IndexInChord];
                     Vector3 lossyScale = currentWichDraggedNoteIsOn.transform.lossyScale;
                     // In a chord, a note displaced sideways uses the second offset; 0.1 adds a
                     // little room after the note.
-                    draggedFigurePosition.x += (((currentWichDraggedNoteIsOn.transform.localPosition.x != 0f) ? num2 : num) * lossyScale.x + 0.1f);
+                    draggedFigurePosition.x += (((currentWichDraggedNoteIsOn.transform.localPosition.x != 0f) ? dotOffsetForMovedNotes : dotOffsetForBaseNotes) * lossyScale.x + 0.1f);
                     draggedFigurePosition.y += FiguresInstantiator.CalculateAndSetChordNotesDotsPositions(noteObject, sheetActions.scoreObject.SheetConfig, ScoreSettings.Active.UseRhythmicSheet, true, hoverData.IndexInChord) * lossyScale.y;
                 }
                 else {

@@ -426,22 +426,22 @@ public class FileBrowserDialog : Dialog
 		string[] extensions = extensionFilters[fileTypesDropdown.value].Extensions;
 		if (extensions != null && extensions.Length != 0)
 		{
-			string text = fileNameInputField.text;
-			if (!(text == ""))
+			string fileName = fileNameInputField.text;
+			if (!(fileName == ""))
 			{
-				string text2 = extensions[0];
-				if (text2[0] != '.')
+				string extension = extensions[0];
+				if (extension[0] != '.')
 				{
-					text2 = "." + text2;
+					extension = "." + extension;
 				}
-				if (!text.EndsWith(text2, StringComparison.OrdinalIgnoreCase))
+				if (!fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
 				{
-					int num = text.LastIndexOf('.');
-					if (num >= 0)
+					int extensionStart = fileName.LastIndexOf('.');
+					if (extensionStart >= 0)
 					{
-						text = text.Remove(num);
+						fileName = fileName.Remove(extensionStart);
 					}
-					fileNameInputField.text = text + text2;
+					fileNameInputField.text = fileName + extension;
 				}
 			}
 		}
@@ -460,10 +460,10 @@ public class FileBrowserDialog : Dialog
 	}
 	private void RefreshUpButton()
 	{
-		bool flag = currentDirectory.Parent != null;
-		if (upButton.interactable != flag)
+		bool hasParent = currentDirectory.Parent != null;
+		if (upButton.interactable != hasParent)
 		{
-			upButton.interactable = flag;
+			upButton.interactable = hasParent;
 		}
 	}
 	private void SetupLine(FileBrowserLine line)
@@ -610,37 +610,37 @@ public class FileBrowserDialog : Dialog
 		// Deactivated while lines are updated, so the layout rebuilds once instead of once per
 		// line.
 		contentTransform.gameObject.SetActive(false);
-		int num = 0;
+		int lineIndex = 0;
 		foreach (FileSystemInfo currentDirectory_Info in currentDirectory_Infos)
 		{
 			// The line pool only grows. Lines beyond the current entry count are hidden and reused
 			// later.
-			if (num >= fileBrowserLines.Count)
+			if (lineIndex >= fileBrowserLines.Count)
 			{
 				FileBrowserLine line = UnityEngine.Object.Instantiate(lineTemplate, contentTransform, false);
 				fileBrowserLines.Add(line);
 				SetupLine(line);
 			}
-			fileBrowserLines[num].SetInfo(currentDirectory_Info, icons);
-			if (!fileBrowserLines[num].gameObject.activeSelf)
+			fileBrowserLines[lineIndex].SetInfo(currentDirectory_Info, icons);
+			if (!fileBrowserLines[lineIndex].gameObject.activeSelf)
 			{
-				fileBrowserLines[num].gameObject.SetActive(true);
+				fileBrowserLines[lineIndex].gameObject.SetActive(true);
 			}
-			num++;
+			lineIndex++;
 		}
-		while (num < fileBrowserLines.Count)
+		while (lineIndex < fileBrowserLines.Count)
 		{
-			if (fileBrowserLines[num].gameObject.activeSelf)
+			if (fileBrowserLines[lineIndex].gameObject.activeSelf)
 			{
-				fileBrowserLines[num].gameObject.SetActive(false);
+				fileBrowserLines[lineIndex].gameObject.SetActive(false);
 			}
-			num++;
+			lineIndex++;
 		}
 		if (resetSelection)
 		{
-			for (num = 0; num < fileBrowserLines.Count; num++)
+			for (lineIndex = 0; lineIndex < fileBrowserLines.Count; lineIndex++)
 			{
-				fileBrowserLines[num].IsSelected = false;
+				fileBrowserLines[lineIndex].IsSelected = false;
 			}
 			listSelection.Reset();
 		}
@@ -807,26 +807,26 @@ public class FileBrowserDialog : Dialog
 	private void ScrollToElement(RectTransform objTransform)
 	{
 		Rect rect = objTransform.RectRelativeTo(viewportTransform);
-		float num = 0f;
+		float scrollDelta = 0f;
 		if (rect.yMax > viewportRect.yMax)
 		{
-			num = rect.yMax - viewportRect.yMax;
+			scrollDelta = rect.yMax - viewportRect.yMax;
 		}
 		else if (rect.yMin < viewportRect.yMin)
 		{
-			num = rect.yMin - viewportRect.yMin;
+			scrollDelta = rect.yMin - viewportRect.yMin;
 		}
-		if (num != 0f)
+		if (scrollDelta != 0f)
 		{
 			float y = contentTransform.GetChild(0).GetComponent<RectTransform>().anchoredPosition.y;
 			// The scroll range is the distance from the first to the last line minus the viewport
 			// height. For example, a line 30 px out of view with a range of 600 px moves the
 			// slider by 0.05.
-			float num2 = Mathf.Abs(contentTransform.GetChild(contentTransform.childCount - 1).GetComponent<RectTransform>().anchoredPosition.y - y) - viewportRect.height;
-			num /= num2;
+			float scrollRange = Mathf.Abs(contentTransform.GetChild(contentTransform.childCount - 1).GetComponent<RectTransform>().anchoredPosition.y - y) - viewportRect.height;
+			scrollDelta /= scrollRange;
 			// Rounded to 5 places to drop float noise before adding to the slider.
-			num = (float)Math.Round((decimal)num, 5);
-			verticalSlider.value += num;
+			scrollDelta = (float)Math.Round((decimal)scrollDelta, 5);
+			verticalSlider.value += scrollDelta;
 		}
 	}
 	private string GetDefaultPath()
@@ -837,18 +837,18 @@ public class FileBrowserDialog : Dialog
 	{
 		// Directories come before files when ascending and after them when descending. Names
 		// within each group follow the sort direction.
-		bool flag = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-		bool flag2 = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-		if (flag == flag2)
+		bool isDirectoryA = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		bool isDirectoryB = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		if (isDirectoryA == isDirectoryB)
 		{
-			int num = a.Name.CompareTo(b.Name);
+			int comparison = a.Name.CompareTo(b.Name);
 			if (sortType != SortType.Ascending)
 			{
-				return -num;
+				return -comparison;
 			}
-			return num;
+			return comparison;
 		}
-		if (flag && !flag2)
+		if (isDirectoryA && !isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
@@ -856,7 +856,7 @@ public class FileBrowserDialog : Dialog
 			}
 			return -1;
 		}
-		if (!flag && flag2)
+		if (!isDirectoryA && isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
@@ -868,12 +868,12 @@ public class FileBrowserDialog : Dialog
 	}
 	private int CompareByDate(FileSystemInfo a, FileSystemInfo b, SortType sortType, bool useCreationDate)
 	{
-		bool flag = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-		bool flag2 = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-		if (flag == flag2)
+		bool isDirectoryA = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		bool isDirectoryB = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		if (isDirectoryA == isDirectoryB)
 		{
-			int num = (useCreationDate ? a.CreationTime.CompareTo(b.CreationTime) : a.LastWriteTime.CompareTo(b.LastWriteTime));
-			if (num == 0)
+			int comparison = (useCreationDate ? a.CreationTime.CompareTo(b.CreationTime) : a.LastWriteTime.CompareTo(b.LastWriteTime));
+			if (comparison == 0)
 			{
 				// Equal dates fall back to ascending name order whatever the direction, which
 				// keeps the order deterministic.
@@ -881,11 +881,11 @@ public class FileBrowserDialog : Dialog
 			}
 			if (sortType != SortType.Ascending)
 			{
-				return -num;
+				return -comparison;
 			}
-			return num;
+			return comparison;
 		}
-		if (flag && !flag2)
+		if (isDirectoryA && !isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
@@ -893,7 +893,7 @@ public class FileBrowserDialog : Dialog
 			}
 			return -1;
 		}
-		if (!flag && flag2)
+		if (!isDirectoryA && isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
@@ -905,19 +905,19 @@ public class FileBrowserDialog : Dialog
 	}
 	private int CompareBySize(FileSystemInfo a, FileSystemInfo b, SortType sortType)
 	{
-		bool flag = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-		bool flag2 = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		bool isDirectoryA = (a.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		bool isDirectoryB = (b.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
 		// Directories have no size, so they are always ordered by ascending name. Files are
 		// ordered by length, then by name in the chosen direction.
-		if (flag && flag2)
+		if (isDirectoryA && isDirectoryB)
 		{
 			return a.Name.CompareTo(b.Name);
 		}
-		if (!flag && !flag2)
+		if (!isDirectoryA && !isDirectoryB)
 		{
-			FileInfo fileInfo = (FileInfo)a;
-			FileInfo fileInfo2 = (FileInfo)b;
-			if (fileInfo.Length > fileInfo2.Length)
+			FileInfo fileInfoA = (FileInfo)a;
+			FileInfo fileInfoB = (FileInfo)b;
+			if (fileInfoA.Length > fileInfoB.Length)
 			{
 				if (sortType != SortType.Ascending)
 				{
@@ -925,7 +925,7 @@ public class FileBrowserDialog : Dialog
 				}
 				return 1;
 			}
-			if (fileInfo.Length < fileInfo2.Length)
+			if (fileInfoA.Length < fileInfoB.Length)
 			{
 				if (sortType != SortType.Ascending)
 				{
@@ -933,14 +933,14 @@ public class FileBrowserDialog : Dialog
 				}
 				return -1;
 			}
-			int num = a.Name.CompareTo(b.Name);
+			int comparison = a.Name.CompareTo(b.Name);
 			if (sortType != SortType.Ascending)
 			{
-				return -num;
+				return -comparison;
 			}
-			return num;
+			return comparison;
 		}
-		if (flag && !flag2)
+		if (isDirectoryA && !isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
@@ -948,7 +948,7 @@ public class FileBrowserDialog : Dialog
 			}
 			return -1;
 		}
-		if (!flag && flag2)
+		if (!isDirectoryA && isDirectoryB)
 		{
 			if (sortType != SortType.Ascending)
 			{
