@@ -154,7 +154,7 @@ public class TieOrSlurStates : StateController {
 		// update line rendere position
 		sheetActions.DraggingPreviewSetPosition(draggedFigurePosition, pointerHit.WorldPosition);
 
-		// part of code for fixing bug #15, where when select was dragged from menu to sheet, when PointerPhase was Moved, pressedMenuFigureWhenAddingConnection wasn't set to true, so drag was instantly cancelled
+		// when select is dragged from menu to sheet and PointerPhase is Moved, pressedMenuFigureWhenAddingConnection is set to true here, else the drag would be cancelled at once
 		if(pointerHit.PointerHitType == PointerHitType.MenuFigure && PointerInput.Phase == PointerPhase.Began) {
 			// just update drag figure position, because if we use PressedAndDragged().PositionFromDown it will return figure position and not finger position
 			sheetActions.pointerHitCalculator.CalculatePointerHit(thisState, null, pointerHit);
