@@ -84,7 +84,7 @@ public class ChooseColorDialog : Dialog
     private void OnSimpleNoteColorButtonClick(bool insertNoColor, int noteColorIndex)
     {
         NewColor = insertNoColor
-            ? (noteColorIndex == 0 ? (Color?)null : NoteColors.Colors[noteColorIndex - 1])
+            ? (noteColorIndex == 0 ? null : NoteColors.Colors[noteColorIndex - 1])
             : NoteColors.Colors[noteColorIndex];
 
         PlaceHighlight(allNotesParent.GetChild(noteColorIndex));

@@ -287,7 +287,7 @@ public static class MidiScoreImporter
 					var timeSignatureEvent = (NAudio.Midi.TimeSignatureEvent)abstractMidiEvent;
 					// The MIDI denominator is stored as a power of two, so a value of 3 gives 2^3
 					// = 8, which is an eighth-note beat.
-					currentMeasure.TimeSignature = new TimeSignature((int)timeSignatureEvent.Numerator, (int)Mathf.Pow(2, timeSignatureEvent.Denominator));
+					currentMeasure.TimeSignature = new TimeSignature(timeSignatureEvent.Numerator, (int)Mathf.Pow(2, timeSignatureEvent.Denominator));
 					lengthOfCurrentMeasure = currentMeasure.TimeSignature.Length();
 					currentMeasure.Notes = new List<Note> {
 						new Note
@@ -518,7 +518,7 @@ public static class MidiScoreImporter
 
 		var note = new Note
 		{
-			Pitch = new Pitch(((NoteOnEvent)firstEvent.NoteEvent).NoteNumber - 12),
+			Pitch = new Pitch(firstEvent.NoteEvent.NoteNumber - 12),
 			Length = new Length((firstEvent.Length / deltaTicksPerQuarterNote)),
 			IsStartOfTie = firstEvent.IsStartOfTie, // is a tie given when the "Length" is disconnected from when the note actually ends?
 			IsEndOfTie = firstEvent.IsEndOfTie,
@@ -531,7 +531,7 @@ public static class MidiScoreImporter
 				firstEvent = eventsEndingNow[i];
 				note.AddToChord(new Note
 				{
-					Pitch = new Pitch(((NoteOnEvent)firstEvent.NoteEvent).NoteNumber - 12),
+					Pitch = new Pitch(firstEvent.NoteEvent.NoteNumber - 12),
 					Length = new Length((firstEvent.Length / deltaTicksPerQuarterNote)),
 					IsStartOfTie = firstEvent.IsStartOfTie,
 					IsEndOfTie = firstEvent.IsEndOfTie,

@@ -150,7 +150,7 @@ public static class MusicXmlScoreImporter {
 		// A sound tempo on the measure wins over any of its directions, and the first direction
 		// that gives a positive tempo is used.
 		if (xmlMeasure.Sound != null && xmlMeasure.Sound.tempo != 0f)
-			bpm = (float) Math.Round((double) xmlMeasure.Sound.tempo, 3, MidpointRounding.AwayFromZero);
+			bpm = (float) Math.Round(xmlMeasure.Sound.tempo, 3, MidpointRounding.AwayFromZero);
 		else if (xmlMeasure.Directions != null) {
 			for (int i = 0; i < xmlMeasure.Directions.Count; i++) {
 				bpm = GetBpmFromXmlMeasure(xmlMeasure.Directions[i]);
@@ -217,7 +217,7 @@ public static class MusicXmlScoreImporter {
 			// is used, scanning its directions from the end backwards.
 			if (bpm == 0f && previousXmlMeasure != null) {
 				if (previousXmlMeasure.Sound != null && previousXmlMeasure.Sound.tempo != 0f)
-					bpm = (float) Math.Round((double) previousXmlMeasure.Sound.tempo, 3, MidpointRounding.AwayFromZero);
+					bpm = (float) Math.Round(previousXmlMeasure.Sound.tempo, 3, MidpointRounding.AwayFromZero);
 				else if (previousXmlMeasure.Directions != null) {
 					for (int i = previousXmlMeasure.Directions.Count - 1; i > -1; i--) {
 						bpm = GetBpmFromXmlMeasure(previousXmlMeasure.Directions[i]);
@@ -291,8 +291,8 @@ public static class MusicXmlScoreImporter {
 		bool[] foundRestShorterThan2048th = new bool[part.Staves.Count];
 		bool[] foundNoteLongerThan1 = new bool[part.Staves.Count];
 		
-		for (int i = 0; i < ((List<object>)xmlMeasure.MeasureElements).Count; i++) {
-			object xmlMeasureElement = ((List<object>)xmlMeasure.MeasureElements)[i];
+		for (int i = 0; i < xmlMeasure.MeasureElements.Count; i++) {
+			object xmlMeasureElement = xmlMeasure.MeasureElements[i];
 			if (xmlMeasureElement.GetType() != typeof(MusicXml.Domain.Note))
 				continue;
 			MusicXml.Domain.Note xmlNote = (MusicXml.Domain.Note)xmlMeasureElement;
@@ -343,8 +343,8 @@ public static class MusicXmlScoreImporter {
 			// Splitting waits for the last tone of a chord, so the tied copies include every chord
 			// tone that was added.
 			if (xmlNote.NDots > 1) {
-				if (i >= ((List<object>)xmlMeasure.MeasureElements).Count - 1 ||
-					!(((List<object>)xmlMeasure.MeasureElements)[i + 1] is MusicXml.Domain.Note nextXmlNote && nextXmlNote.IsChordTone))
+				if (i >= xmlMeasure.MeasureElements.Count - 1 ||
+					!(xmlMeasure.MeasureElements[i + 1] is MusicXml.Domain.Note nextXmlNote && nextXmlNote.IsChordTone))
 					ProcessMultipleDottedNotes(normalMeasure, xmlNote);
 			}
 		}
@@ -377,7 +377,7 @@ public static class MusicXmlScoreImporter {
 	
 	private static float GetBpmFromXmlMeasure(MeasureDirection direction) {
 		if (direction.Sound != null && direction.Sound.tempo != 0f)
-			return (float) Math.Round((double)direction.Sound.tempo, 3, MidpointRounding.AwayFromZero);
+			return (float) Math.Round(direction.Sound.tempo, 3, MidpointRounding.AwayFromZero);
 		else if (direction.DirectionType?.Metronome != null) {
 			Metronome metronome = direction.DirectionType.Metronome;
 			// The metronome rate is scaled by its beat unit's length value, which turns it into
@@ -391,7 +391,7 @@ public static class MusicXmlScoreImporter {
 		int fifths = keyNode.Fifths;
 		// Fifths outside -7..7 are wrapped by twelve. For example 9 becomes -3 and -10 becomes 2.
 		if (Mathf.Abs(fifths) > 7)
-			fifths -= (int)(12f * Mathf.Round((float)fifths / 12f));   //get flats/sharps in range -7 - 7
+			fifths -= (int)(12f * Mathf.Round(fifths / 12f));   //get flats/sharps in range -7 - 7
 
 		KeySignatureMode mode;
 		if (keyNode.Mode == "major")
