@@ -379,7 +379,7 @@ public class UserSettings {
   public bool Save() {
     try {
       // The stamp is written on every save, whatever version the file was loaded with.
-      ProgramVersion = 13001;
+      ProgramVersion = Cyrolia.Version.AsInt;
 
       // StringEnumConverter writes enum names, which LanguageEnumConverter reads back on load.
       string jsonString = JsonConvert.SerializeObject(this, Formatting.Indented, new StringEnumConverter());

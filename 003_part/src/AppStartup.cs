@@ -23,9 +23,9 @@ public class AppStartup : AppStartupBase
 
     protected override void UpdateLastRunAppVersion()
     {
-        // This number must match the 13001 upper bound in PrivacyPolicyUpdater, or policy updates
+        // This number must match the Version.AsInt upper bound in PrivacyPolicyUpdater, or policy updates
         // tied to newer versions will be skipped or shown again.
-        var serializableVersion = new SerializableGameVersion {Value = 13001};
+        var serializableVersion = new SerializableGameVersion {Value = Cyrolia.Version.AsInt};
         var serializableVersionJson = JsonConvert.SerializeObject(serializableVersion, Formatting.Indented);
         // The directory is created before writing so the first save does not fail on a fresh
         // install.

@@ -30,7 +30,7 @@ public class PrivacyPolicyUpdater : CompatibilityUpdater
         {
             // The policy is shown only when an update version is newer than the last run and not
             // newer than this build.
-            if (lastRunVersion < version && 13001 >= version)
+            if (lastRunVersion < version && Cyrolia.Version.AsInt >= version)
                 return true;
         }
         return false;

@@ -29,7 +29,7 @@ public abstract class AppStartupBase : MonoBehaviour
 		
 		// Check for compatibilities (like major engine updates, updated APIs or changes in r/w behavior).
 		int lastRunVersion = LoadLastRunAppVersion(); // Get version of last run.
-		if (lastRunVersion != 13001)
+		if (lastRunVersion != Cyrolia.Version.AsInt)
 			RunPrioritizedCompatibilityUpdates(lastRunVersion);
 		
 		// Load userdata.
@@ -89,7 +89,7 @@ public abstract class AppStartupBase : MonoBehaviour
 	{
 		// If a compatibility update is necessary, execute the update steps now.
 		int lastRunVersion = LoadLastRunAppVersion();
-		if (lastRunVersion != 13001)
+		if (lastRunVersion != Cyrolia.Version.AsInt)
 		{
 			// Run each assigned updater in order.
 			foreach (CompatibilityUpdater updater in updaters)

@@ -11,7 +11,7 @@ public static class SaveLoad
 	public static void SaveScore(Score score, string path)
 	{
 		// Every save stamps this version, overwriting whatever the score carried.
-		score.ProgramVersion = 13001;
+		score.ProgramVersion = Cyrolia.Version.AsInt;
 
         // FileMode.Create truncates an existing score file before writing.
         using (BinaryWriter writer = new BinaryWriter(File.Open(path, FileMode.Create)))

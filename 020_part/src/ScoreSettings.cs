@@ -77,7 +77,7 @@ public class ScoreSettings {
 
     public bool Save(string settingsPath) {
         // The version is set on this instance before serializing, even if the write later fails.
-        ProgramVersion = 13001;
+        ProgramVersion = Cyrolia.Version.AsInt;
         try {
             string json = JsonConvert.SerializeObject(this, Formatting.Indented, new ScoreSettingsConverter());
             // Creates missing parent folders first, since WriteAllText does not.
