@@ -209,7 +209,7 @@ public static class ClipboardManager
 			// Trims only the last stored note, so a group ending part-way into a note keeps just
 			// the selected part; the 0.0001 margin ignores float rounding. A chord stores one
 			// entry, so its whole length is shortened.
-			if(endTimeOffset > 0.0001f) {
+			if(endTimeOffset > Measure.Eps) {
 				Notes[Notes.Count-1].SetLength(lastNote.Length.Value - endTimeOffset);
 			}
 		}
@@ -266,7 +266,7 @@ public static class ClipboardManager
 			// Stops at the first note ending at or after timeInMeasure; the tolerance keeps an
 			// exact boundary from rounding past it. If no note reaches it, i ends at the note
 			// count.
-			if(time > timeInMeasure-0.0001f) break;
+			if(time > timeInMeasure-Measure.Eps) break;
 		}
 		// Adds the rest of the note that covers timeInMeasure, then the notes after it up to but
 		// not including endNoteIndex.

@@ -405,7 +405,7 @@ public class ToolbarsMenuController : MonoBehaviour {
 					// area's start to the last area's start plus its duration. If that end fits
 					// inside the last area's measure (with a 0.0001 tolerance for float error),
 					// the end time stays in that measure.
-					if (startTimeInTargetMeasure + selectionDuration <= measureLength + 0.0001f) {
+					if (startTimeInTargetMeasure + selectionDuration <= measureLength + Measure.Eps) {
 						endMeasureTime = startTimeInTargetMeasure + selectionDuration;
 					}
 					else {

@@ -1518,10 +1518,10 @@ public class Staff : IEquatable<Staff>
 
             // We should compare with the original note values, not the dotted ones,
             // because otherwise we could not convert any dotted note.
-            while (prevNoteLengthType >= LengthType.Sixteenth && replacedLength >= baseNoteLength - 0.0001f) {
+            while (prevNoteLengthType >= LengthType.Sixteenth && replacedLength >= baseNoteLength - Measure.Eps) {
                 // A match means Numerator tuplet notes of this length fill exactly the base note's
                 // span. Each of the Denominator copies gets replacedLength / Denominator.
-                if (replacedLength < baseNoteLength + 0.0001f && replacedLength > baseNoteLength - 0.0001f) { // should happen
+                if (replacedLength < baseNoteLength + Measure.Eps && replacedLength > baseNoteLength - Measure.Eps) { // should happen
                     Note[] notes = new Note[tupletTimeModification.Denominator];
                     var measure = this[selectedNoteIndexes[i].MeasureIndex];
                     var note = new Note(baseNote);
@@ -1619,7 +1619,7 @@ public class Staff : IEquatable<Staff>
 
                 // A gap that reaches the bar line (within 0.0001) moves to the next measure,
                 // appending an empty copy of the current one when the staff ends.
-                if(noteInterval >= remainingNoteLengthInMeasure - 0.0001f) {
+                if(noteInterval >= remainingNoteLengthInMeasure - Measure.Eps) {
                     measureIndex++;
                     // Add new empty measures if needed
                     if (measureIndex < Measures.Count) {
@@ -1644,14 +1644,14 @@ public class Staff : IEquatable<Staff>
                 remainingNoteLengthInMeasure -= note.Length.Value;
                 // The note ends before the bar line, so it waits in notesToMigrate to be written
                 // together with the next ones.
-                if (remainingNoteLengthInMeasure > 0.0001f) {
+                if (remainingNoteLengthInMeasure > Measure.Eps) {
                     notesToMigrate.Add(note);
                     note = null;
                     break;
                 } else {
                     // The note ends exactly on the bar line, so it is taken whole and the measure
                     // is flushed.
-                    if (remainingNoteLengthInMeasure < 0.0001f && remainingNoteLengthInMeasure > -0.0001f) {
+                    if (remainingNoteLengthInMeasure < Measure.Eps && remainingNoteLengthInMeasure > -Measure.Eps) {
                         notesToMigrate.Add(note);
                         note = null;
                     } else if (remainingNoteLengthInMeasure < 0) {
@@ -2437,10 +2437,10 @@ public class Staff : IEquatable<Staff>
 
             remainingMeasureLength = timeSignature.Length();
 
-            while(remainingMeasureLength > 0.0001f) {
+            while(remainingMeasureLength > Measure.Eps) {
                 // The note fits in what is left of the measure (within 0.0001). It is placed
                 // whole, or as the tail of a note split across the previous bar line.
-                if(remainingMeasureLength >= remainingCurrentNoteLength - 0.0001f) {
+                if(remainingMeasureLength >= remainingCurrentNoteLength - Measure.Eps) {
                     Note noteCopy;
                     // This is the remainder of a note split at a bar line. It is tied back to the
                     // piece before it and cannot start a slur again.

@@ -244,7 +244,7 @@ public partial class MeasureObject : ClickableSheetElement {
             //get an initial distance for comparison
             float fractionDuration = selectedNoteTime;
 
-            if (selectedNoteTime % snappingSpaceLength > 0.0001f) {
+            if (selectedNoteTime % snappingSpaceLength > Measure.Eps) {
                 //if the current note doesn't land exactly on a snap space, check distance to the right
                 min = fractionDuration;
                 fractionDuration += snappingSpaceLength - selectedNoteTime % snappingSpaceLength;
@@ -254,7 +254,7 @@ public partial class MeasureObject : ClickableSheetElement {
             float endTime = selectedNoteTime + selectedNoteLength;
             // The 0.0001 tolerance keeps float error from testing a grid point equal to the note's
             // end.
-            while (fractionDuration < endTime - 0.0001f) {
+            while (fractionDuration < endTime - Measure.Eps) {
                 if (Mathf.Abs(fractionDuration - exactTime) < Mathf.Abs(min - exactTime)) {
                     min = fractionDuration;
                 }

@@ -121,7 +121,7 @@ public static class ScoreCalculations
                 // Notes shorter than the reference length widen the spacing by their ratio. With a
                 // reference of 0.25 and a shortest note of 0.125, the ratio is 2. The small margin
                 // means a note equal to the reference does not count as shorter.
-                if (minimumNoteLength < sheetConfig.ReferenceNoteLengthForMultipleStaves -0.0001f)
+                if (minimumNoteLength < sheetConfig.ReferenceNoteLengthForMultipleStaves -Measure.Eps)
                 {
                     var ratio = sheetConfig.ReferenceNoteLengthForMultipleStaves / minimumNoteLength;
                     noteDistanceMultiplier *= ratio;

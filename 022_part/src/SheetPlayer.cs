@@ -679,7 +679,7 @@ public class SheetPlayer : MonoBehaviour
                     // Tolerance absorbs float rounding in CalculateTimeOfNoteAt. The start marker
                     // goes to the first visible staff with a note starting exactly there, and
                     // falls back to staff 0, note 0.
-                    if (timeOfNote > playingIndexes.StartMeasureTime - 0.0001f && timeOfNote < playingIndexes.StartMeasureTime + 0.0001f)
+                    if (timeOfNote > playingIndexes.StartMeasureTime - Measure.Eps && timeOfNote < playingIndexes.StartMeasureTime + Measure.Eps)
                     {
                         startGlobIndex = new GlobalNoteIndex(staffI, playingIndexes.StartMeasureIndex, i, -1);
                         startFound = true;

@@ -134,7 +134,7 @@ public class SheetPlayerAuxiliarMultipleStaves
 				bool reachedEnd = false;
 				// The 0.0001 tolerance absorbs float drift from summing frame deltas, so a measure
 				// is not replayed for a near-zero remainder.
-				while (timeInMeasure + 0.0001f < measure.TimeSignature.Length())
+				while (timeInMeasure + Measure.Eps < measure.TimeSignature.Length())
 				{
 					// waitForNextNote means playback started inside a note: that note is neither
 					// announced nor played, and only the gap to the next note onset is waited out.
@@ -146,7 +146,7 @@ public class SheetPlayerAuxiliarMultipleStaves
 						// leftoverDuration becomes only the time remaining before the end.
 						if (measureIndex == playingIndexes.EndMeasureIndex &&
 						    timeInMeasure + currentNoteDuration + leftoverOverDuration >
-						    playingIndexes.EndMeasureTime - 0.0001f)
+						    playingIndexes.EndMeasureTime - Measure.Eps)
 						{
 							leftoverDuration = playingIndexes.EndMeasureTime - timeInMeasure;
 						}
@@ -172,13 +172,13 @@ public class SheetPlayerAuxiliarMultipleStaves
 						}
 					}
 					else if (measureIndex == playingIndexes.EndMeasureIndex &&
-					         timeInMeasure + leftoverDuration > playingIndexes.EndMeasureTime - 0.0001f)
+					         timeInMeasure + leftoverDuration > playingIndexes.EndMeasureTime - Measure.Eps)
 					{
 						leftoverDuration = playingIndexes.EndMeasureTime - timeInMeasure;
 					}
 
 					bool didPause = false;
-					while (leftoverDuration > 0.0001f)
+					while (leftoverDuration > Measure.Eps)
 					{
 						yield return pipe;
 
@@ -241,9 +241,9 @@ public class SheetPlayerAuxiliarMultipleStaves
 						waitForNextNote = false;
 
 						if (measureIndex == playingIndexes.EndMeasureIndex &&
-						    timeInMeasure + 0.0001f >= playingIndexes.EndMeasureTime &&
+						    timeInMeasure + Measure.Eps >= playingIndexes.EndMeasureTime &&
 						    (!score.AllStaves[staffIndexInScore].Measures[measureIndex].HasRepeatEnd ||
-						     playingIndexes.EndMeasureTime + 0.0001f < measure.TimeSignature.Length()))
+						     playingIndexes.EndMeasureTime + Measure.Eps < measure.TimeSignature.Length()))
 						{
 							reachedEnd = true;
 							break;
@@ -377,8 +377,8 @@ public class SheetPlayerAuxiliarMultipleStaves
 		{
 			float noteTimeInMeasure = measure.CalculateTimeOfNoteAt(i);
 			
-			if (noteTimeInMeasure > playCurrentTime - 0.0001f &&
-			    noteTimeInMeasure < playCurrentTime + 0.0001f)
+			if (noteTimeInMeasure > playCurrentTime - Measure.Eps &&
+			    noteTimeInMeasure < playCurrentTime + Measure.Eps)
 			{
 				leftoverDuration = 0;
 				startsMidNote = false;
