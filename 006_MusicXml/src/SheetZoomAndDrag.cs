@@ -67,7 +67,7 @@ public class SheetZoomAndDrag : MonoBehaviour
 	private Vector2 inertiaMove;
 	private Vector2 originalInertiaMove;
 	private float inertiaPercent;
-	private Vector2[] lastPositionDeltas = new Vector2[10];
+	private Vector2[] lastPositionDeltas = new Vector2[sizeForLastPositionDeltas];
 	private const int sizeForLastPositionDeltas = 10;
 	private int deltasWriteIndex;
 	private bool wasSliderDragged = true;
