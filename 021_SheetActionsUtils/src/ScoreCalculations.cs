@@ -9,16 +9,16 @@ public static class ScoreCalculations
     /// This method also stores the values it calculated in SecondaryElementsWidths.
     /// (They can be accessed via the lists of MeasureObject arrays.)
     /// </summary>
-    public static MeasureSecondaryElementsWidths CalculateSecondaryElementsWidths(List<MeasureObject[]> measureObjectsForEachStaff,
+    public static MeasureSecondaryElementsWidths CalculateSecondaryElementsWidths(List<MeasureObject[]> measureObjectsByMeasureIndex,
         int measureIndex, SheetConfig sheetConfig)
     {
         MeasureSecondaryElementsWidths sew = default;
 
         // The loop runs over the length of the first list, but indexes measureIndex with i. The
         // outer list is taken as per measure index and the inner array as per staff.
-        for (int i = 0; i < measureObjectsForEachStaff[0].Length; i++)
+        for (int i = 0; i < measureObjectsByMeasureIndex[0].Length; i++)
         {
-            MeasureObject measure = measureObjectsForEachStaff[measureIndex][i];
+            MeasureObject measure = measureObjectsByMeasureIndex[measureIndex][i];
 
             if (measure.StartBar != null)
             {
@@ -77,9 +77,9 @@ public static class ScoreCalculations
         }
 
         // Every measure in the column gets the same widths, so their note areas line up.
-        for (int i = 0; i < measureObjectsForEachStaff[0].Length; i++)
+        for (int i = 0; i < measureObjectsByMeasureIndex[0].Length; i++)
         {
-            measureObjectsForEachStaff[measureIndex][i].SecondaryElementsWidths = sew;
+            measureObjectsByMeasureIndex[measureIndex][i].SecondaryElementsWidths = sew;
         }
 
         return sew;
