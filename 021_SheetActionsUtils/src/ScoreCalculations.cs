@@ -14,8 +14,8 @@ public static class ScoreCalculations
     {
         MeasureSecondaryElementsWidths sew = default;
 
-        // The loop runs over the length of the first list, but indexes measureIndex with i. The
-        // outer list is taken as per measure index and the inner array as per staff.
+        // The loop runs over the staves (the length of the first array) and takes each staff's
+        // measure at measureIndex. The outer list is per measure index, the inner array per staff.
         for (int i = 0; i < measureObjectsByMeasureIndex[0].Length; i++)
         {
             MeasureObject measure = measureObjectsByMeasureIndex[measureIndex][i];
