@@ -666,16 +666,16 @@ public static class MusicXmlScoreImporter {
 	/// failed parse gives 0.
 	/// </summary>
 	private static float ParsePerMinute(string perMinute) {
-		int lineIndex = perMinute.IndexOf('-');
-		if (lineIndex < 0) {
+		int dashIndex = perMinute.IndexOf('-');
+		if (dashIndex < 0) {
 			float val = ParsePerMinuteNumber(perMinute);
 			if (val > 0)
 				return val;
 			return 0;
 		}
 		else
-			return ParsePerMinuteRange(perMinute.Substring(0, lineIndex).Trim(),
-				perMinute.Substring(lineIndex+1, perMinute.Length - lineIndex - 1).Trim());
+			return ParsePerMinuteRange(perMinute.Substring(0, dashIndex).Trim(),
+				perMinute.Substring(dashIndex+1, perMinute.Length - dashIndex - 1).Trim());
 	}
 	
 	/// <summary>
@@ -684,33 +684,33 @@ public static class MusicXmlScoreImporter {
 	/// parse. On failure the result is -1.
 	/// </summary>
 	private static float ParsePerMinuteNumber(string perMinuteValue) {
-		int hyphenIndex = -1;
+		int separatorIndex = -1;
 		bool digitFound = false;
-		char[] blah = perMinuteValue.ToCharArray();
+		char[] perMinuteChars = perMinuteValue.ToCharArray();
 		CultureInfo cultureInfo = CultureInfo.InvariantCulture;
-		for (int charIndex = 0; charIndex < blah.Length; charIndex++) {
-			char currentChar = blah[charIndex];
+		for (int charIndex = 0; charIndex < perMinuteChars.Length; charIndex++) {
+			char currentChar = perMinuteChars[charIndex];
 			if (char.IsDigit(currentChar)) {
 				digitFound = true;
 				continue;
 			}
 			if (floatingPointSeparators.Contains(currentChar)) {
-				hyphenIndex = charIndex;
+				separatorIndex = charIndex;
 			}
 			else if (!char.IsDigit(currentChar)) {
 				if (digitFound) {
-					while (charIndex < blah.Length)
-						blah[charIndex++] = ' ';
+					while (charIndex < perMinuteChars.Length)
+						perMinuteChars[charIndex++] = ' ';
 					break;
 				}
 			}
-			blah[charIndex] = ' ';
+			perMinuteChars[charIndex] = ' ';
 		}
-		if (hyphenIndex > -1) {
-			blah[hyphenIndex] = '.';
+		if (separatorIndex > -1) {
+			perMinuteChars[separatorIndex] = '.';
 			cultureInfo = CultureInfo.InvariantCulture;//country that uses decimal point as the float separator
 		}
-		if (!float.TryParse(Regex.Replace(new string(blah), @"\s", ""),
+		if (!float.TryParse(Regex.Replace(new string(perMinuteChars), @"\s", ""),
 			NumberStyles.Float|NumberStyles.AllowLeadingWhite|NumberStyles.AllowTrailingWhite, cultureInfo, out float outputVal))
 			return -1;
 		return outputVal;

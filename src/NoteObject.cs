@@ -616,20 +616,20 @@ public class NoteObject : ClickableSheetElement
       NoteObject lastNote = ChordNoteObjects[lastIndex];
       // Beams are reparented along with the list so that their transforms follow the note that
       // owns them.
-      var tmp = firstNote.Beams;
-      var tmp2 = lastNote.Beams;
-      firstNote.Beams = tmp2;
-      if (tmp2 != null)
+      var firstNoteBeams = firstNote.Beams;
+      var lastNoteBeams = lastNote.Beams;
+      firstNote.Beams = lastNoteBeams;
+      if (lastNoteBeams != null)
       {
-        for (int i = 0; i < tmp2.Count; ++i)
-          tmp2[i].transform.SetParent(firstNote.transform, false);
+        for (int i = 0; i < lastNoteBeams.Count; ++i)
+          lastNoteBeams[i].transform.SetParent(firstNote.transform, false);
       }
 
-      lastNote.Beams = tmp;
-      if (tmp != null)
+      lastNote.Beams = firstNoteBeams;
+      if (firstNoteBeams != null)
       {
-        for (int i = 0; i < tmp.Count; ++i)
-          tmp[i].transform.SetParent(lastNote.transform, false);
+        for (int i = 0; i < firstNoteBeams.Count; ++i)
+          firstNoteBeams[i].transform.SetParent(lastNote.transform, false);
       }
     }
 
