@@ -324,51 +324,10 @@ public class ContextMenuActions
             return;
         }
 
-        // By including the notes indexes instead of setting to null or empty we know exactly which notes were in each chord
-        var selectedMeasureIndexes = new List<int>(selections.Selections.IterateSelectedMeasureIndexes());
-        var selectedNoteIndexes = new List<List<NoteIndex>>(selections.Selections.IterateSelectedNoteIndexesIncludingNotesInChords().ToListOfLists());
-        var hasSelectionsForAllStaves = selections.Selections.CalculateHasSelectionsForAllStaves();
-
-        // Now that we have clarified everything about which notes we are copying,
-        // we can just copy the notes
-        ClipboardManager.Copy(
-            scoreObject.Score,
-            selectedMeasureIndexes,
-            hasSelectionsForAllStaves,
-            selectedNoteIndexes
-        );
-
-        // Changes are cleared after copying so the change set covers only the deletion.
-        try {
-            scoreObject.Score.ClearChanges();
-
-            if(!scoreObject.Score.DeleteNotes(selectedNoteIndexes)) {
-                return;
-            }
-        }
-        catch (NoteTooShortException ex) {
-            UndoSystem.DiscardChanges(scoreObject.Score, scoreObject.Score.CalculateMeasureChanges());
-            scoreObject.RestoreNoteReferences();
-            NotificationSystem.Notify(ex.exceptionString, NotificationType.Error);
-            return;
-        }
-
-        // Deleting notes reports the indexes it changed; the cursor goes to the first changed note
-        // on the first staff that has one.
-        var cutNotesIndexes = scoreObject.Score.CalculateLegacyChangedNoteIndexes();
-
-        var firstStaffWithSelectedNotes = F.Range(cutNotesIndexes.Count)
-            .Filter(s => cutNotesIndexes[s].Count > 0)
-            .Head();
-
-        var firstGlobalNoteSelectionAfterDeleting = new GlobalNoteIndex(
-            firstStaffWithSelectedNotes,
-            cutNotesIndexes[firstStaffWithSelectedNotes][0]
-        );
-
-        SheetStaticMethods.Cleanup(scoreObject, selections, CleanupType.DeselectAll | CleanupType.Reload | CleanupType.Select, cutNotesIndexes, firstGlobalNoteSelectionAfterDeleting);
-
-        selections.ChangeCursorNoteIndex(firstGlobalNoteSelectionAfterDeleting, firstGlobalNoteSelectionAfterDeleting, null, BehaviourOptions.None, SelectionRectOptions.ReportNotes);
+        // The copy and the deletion, with its undo point and new cursor, are the Copy and Delete
+        // commands' own.
+        Copy();
+        DeleteNotes();
     }
 
 
