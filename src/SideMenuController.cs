@@ -402,18 +402,23 @@ public class SideMenuController : MonoBehaviour, IInputMapper
                 Language.Get("question-save-changes"),
                 Language.Get("save-changes-yes"),
                 Language.Get("save-changes-no"),
-                isFirstChoice => {
-                    if (isFirstChoice) {
-                        SaveScore(doToggleMenu: false);
-                        if (UndoSystem.HasUnsavedChanges())
-                            return;
-                    }
-                    // Runs when saving succeeded or was declined.
-                    action();
-                });
+                isFirstChoice => SaveIfChosenThenExecute(isFirstChoice, action));
         } else {
             action();
         }
+    }
+
+    /// <summary>
+    /// The action runs when saving was declined or succeeded; a failed save keeps the unsaved
+    /// score open.
+    /// </summary>
+    private void SaveIfChosenThenExecute(bool isFirstChoice, System.Action action) {
+        if (isFirstChoice) {
+            SaveScore(doToggleMenu: false);
+            if (UndoSystem.HasUnsavedChanges())
+                return;
+        }
+        action();
     }
 
     /// <summary>
@@ -426,14 +431,7 @@ public class SideMenuController : MonoBehaviour, IInputMapper
                 text + "\n\n" + Language.Get("question-save-changes"),
                 Language.Get("save-changes-yes"),
                 Language.Get("save-changes-no"),
-                isFirstChoice => {
-                    if (isFirstChoice) {
-                        SaveScore(doToggleMenu: false);
-                        if (UndoSystem.HasUnsavedChanges())
-                            return;
-                    }
-                    action();
-                });
+                isFirstChoice => SaveIfChosenThenExecute(isFirstChoice, action));
         } else {
             return ConfirmationDialog.Create(
                 text + "\n\n" + Language.Get("question-continue"),
