@@ -2257,6 +2257,7 @@ public class Staff : IEquatable<Staff>
                 subNote = noteIndex.IndexInChord == -1 ? baseNote : baseNote.ChordNotes[noteIndex.IndexInChord];
             } else {
                 LogNoEndOfTieFoundError(noteIndex);
+                break;
             }
         }
         FixTiesAndSlurs();

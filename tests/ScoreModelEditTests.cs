@@ -41,6 +41,11 @@ public class ScoreModelEditTests
 		Assert.Equal(2, affected.Count);
 		Assert.Equal(new Pitch(5, 0, -1), staff[1, 0].Pitch);
 		Assert.True(staff[0, 3].IsStartOfTie && staff[1, 0].IsEndOfTie);
+
+		// A tie start with no note of its pitch after it takes the accidental alone.
+		staff[0, 1].IsStartOfTie = true;
+		Assert.Single(staff.AddAccidentalToNote(new NoteIndex(0, 1), 0));
+		Assert.Equal(new Pitch(4, 3), staff[0, 1].Pitch);
 	}
 
 	[Fact]
