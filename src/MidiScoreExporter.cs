@@ -107,13 +107,14 @@ public class MidiScoreExporter
                 {
                     Measure measure = staff.Measures[currentMeasure];
 
-                    // Set when a second repeat start arrives while one is open, so the tempo, time
-                    // and key comparison uses the measure that closed the last repeat instead of
-                    // the preceding one.
+                    // Set when the repeat start is reached again after the rewind (a start that is
+                    // only implied by a repeat end too), so the tempo, time and key comparison uses
+                    // the measure that closed the last repeat instead of the preceding one. Another
+                    // repeat start met first takes the open one's place.
                     bool repeatedClosingPreviouslyStartedRepeat = false;
-                    if (measure.HasRepeatStart)
+                    if (measure.HasRepeatStart || repeatStartMeasureNumber == currentMeasure)
                     {
-                        if (repeatStartMeasureNumber != -1)
+                        if (repeatStartMeasureNumber == currentMeasure)
                         {
                             repeatedClosingPreviouslyStartedRepeat = true;
                             repeatStartMeasureNumber = -1;
@@ -257,6 +258,13 @@ public class MidiScoreExporter
 
                     if (measure.HasRepeatEnd)
                     {
+                        // A repeat end with no start repeats from the measure after the last
+                        // repeat end, or from the beginning.
+                        if (repeatStartMeasureNumber == -1 && repeatEndMeasureNumber < currentMeasure)
+                        {
+                            repeatStartMeasureNumber = repeatEndMeasureNumber + 1;
+                        }
+
                         if (repeatStartMeasureNumber != -1)
                         {
                             // Rewinds to the repeat start; the -1 is offset by the loop increment.

@@ -214,7 +214,8 @@ public class MidiTests : IDisposable
 		Assert.Equal(new[] { (36, 1920L, 960), (36, 5760L, 960) }, NotesOf(file, 2));
 	}
 
-	// With first and second endings the first ending is played only on the first pass: bars 1, 2, 1, 3.
+	// With first and second endings the first ending is played only on the first pass: bars 1, 2, 1, 3;
+	// a repeat end with no start and a second start before any end.
 	[Fact]
 	public void ExportSkipsFirstEndingOnRepeat()
 	{
@@ -229,6 +230,18 @@ public class MidiTests : IDisposable
 
 		Assert.Equal(new[] { (60, 0L, 1920), (62, 1920L, 1920), (60, 3840L, 1920), (64, 5760L, 1920) }, NotesOf(file, 1));
 		Assert.Equal((1, 73), file.Events[1].OfType<PatchChangeEvent>().Select(e => (e.Channel, e.Patch)).Single());
+
+		// A repeat end with no start repeats from the beginning, the same way.
+		measures[0].HasRepeatStart = false;
+		file = ExportAndRead(new Score(new List<Part> { part }) { Title = "", Author = "" });
+		Assert.Equal(new[] { 60, 62, 60, 64 }, NotesOf(file, 1).Select(n => n.Item1));
+
+		// A second repeat start before any repeat end takes the first one's place: bars 1, 2, 3, 2, 3.
+		measures[0].HasRepeatStart = measures[1].HasRepeatStart = measures[2].HasRepeatEnd = true;
+		measures[1].HasRepeatEnd = false;
+		measures[1].RepeatEndingNumber = measures[2].RepeatEndingNumber = 0;
+		file = ExportAndRead(new Score(new List<Part> { part }) { Title = "", Author = "" });
+		Assert.Equal(new[] { 60, 62, 64, 62, 64 }, NotesOf(file, 1).Select(n => n.Item1));
 	}
 
 	static (int, int, int) PitchOf(Note n) => (n.Pitch.Octave, n.Pitch.Step, n.Pitch.Alter);
