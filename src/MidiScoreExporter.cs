@@ -60,7 +60,9 @@ public class MidiScoreExporter
             }
 
             // Drum parts are forced onto channel 10 and the stored instrument is overwritten on
-            // the score itself, so exporting mutates the part.
+            // the score itself, so exporting mutates the part. The next part goes on past both
+            // channel 10 and the channels already handed out.
+            int melodicVoice = voice;
             if (part.Instrument == PartInstrumentType.DrumKit)
             {
                 voice = 10;
@@ -280,7 +282,7 @@ public class MidiScoreExporter
                 }
             }
 
-            voice++;
+            voice = Mathf.Max(voice + 1, melodicVoice);
         }
 
         return midiEventCollection;

@@ -461,6 +461,9 @@ public class SheetPlayer : MonoBehaviour
                     ++midiUnitIndex;
                 }
 
+                // After percussion the next part goes on past both 9 and the channels already
+                // handed out.
+                int melodicChannel = midiChannel;
                 if (parts[i].Instrument == PartInstrumentType.DrumKit)
                     midiChannel = 9;
 
@@ -475,7 +478,7 @@ public class SheetPlayer : MonoBehaviour
                 ChangeInstrument(parts[i].Instrument, i);
 
 
-                midiChannel++;
+                midiChannel = Mathf.Max(midiChannel + 1, melodicChannel);
             }
             else
             {

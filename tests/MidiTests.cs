@@ -184,7 +184,8 @@ public class MidiTests : IDisposable
 		return new MidiFile(path, false);
 	}
 
-	// Export: the repeat section (bars 1-2) is played twice, the tie E4-E4 over the bar line becomes one long note, the drums go to channel 10.
+	// Export: the repeat section (bars 1-2) is played twice, the tie E4-E4 over the bar line becomes one long note, the drums go to channel 10
+	// and leave the channels already taken to their parts.
 	[Fact]
 	public void ExportWritesTracksProgramsNotesAndTempo()
 	{
@@ -212,6 +213,11 @@ public class MidiTests : IDisposable
 		Assert.Equal(new[] { (60, 0L, 960), (64, 960L, 1920), (67, 2880L, 960), (60, 3840L, 960), (64, 4800L, 1920), (67, 6720L, 960), (60, 7680L, 1920), (64, 7680L, 1920) },
 			NotesOf(file, 1).OrderBy(n => n.Item2).ThenBy(n => n.Item1));
 		Assert.Equal(new[] { (36, 1920L, 960), (36, 5760L, 960) }, NotesOf(file, 2));
+
+		// A part after drums that come past channel 10 takes a channel no other part has.
+		var parts = Enumerable.Range(0, 12).Select(i => P("", i == 10 ? PartInstrumentType.DrumKit : PartInstrumentType.flute, M(N(2)))).ToList();
+		file = ExportAndRead(new Score(parts) { Title = "", Author = "" });
+		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 11, 10, 12 }, Enumerable.Range(1, 12).Select(t => file.Events[t].OfType<PatchChangeEvent>().Single().Channel));
 	}
 
 	// With first and second endings the first ending is played only on the first pass: bars 1, 2, 1, 3;

@@ -169,9 +169,10 @@ public class PlaybackTests
 		return prefab;
 	}
 
-	// The player of a score's parts: a MIDI channel per non-voice part skipping 9, drums on 9, each
-	// with its part's program; a preview of C4 sounds as MIDI note 60 on its part's channel. The
-	// sheet is one staff line per staff, as the scene's score object and prefabs join it.
+	// The player of a score's parts: a MIDI channel per non-voice part skipping 9, drums on 9 (the
+	// part after them on a channel of its own), each with its part's program; a preview of C4 sounds
+	// as MIDI note 60 on its part's channel. The sheet is one staff line per staff, as the scene's
+	// score object and prefabs join it.
 	[Fact]
 	public void SheetPlayerGivesPartsChannelsAndPrograms()
 	{
@@ -186,7 +187,7 @@ public class PlaybackTests
 		try
 		{
 			var instruments = new[] { PartInstrumentType.acoustic_grand_piano, PartInstrumentType.HumanVoice }
-				.Concat(Enumerable.Repeat(PartInstrumentType.flute, 8)).Concat(new[] { PartInstrumentType.violin, PartInstrumentType.DrumKit });
+				.Concat(Enumerable.Repeat(PartInstrumentType.flute, 8)).Concat(new[] { PartInstrumentType.violin, PartInstrumentType.DrumKit, PartInstrumentType.cello });
 			var score = new Score(instruments.Select(i => new Part { Instrument = i, Staves = new List<Staff> { new Staff { Measures = new List<Measure> { M(120, N(4, 4, 0)) } } } }).ToList());
 			var scoreObj = new GameObject("Score").AddComponent<ScoreObject>();
 			scoreObj.Score = score;
@@ -211,7 +212,7 @@ public class PlaybackTests
 			player.PlayNote(N(1, 4, 0), 10);
 			player.PlayNote(N(1, 4, 0), 11);
 
-			Assert.Equal("0:0 1:73 2:73 3:73 4:73 5:73 6:73 7:73 8:73 10:40 9:" + (int)PartInstrumentType.DrumKit, string.Join(" ", MidiOut.Sent
+			Assert.Equal("0:0 1:73 2:73 3:73 4:73 5:73 6:73 7:73 8:73 10:40 9:" + (int)PartInstrumentType.DrumKit + " 11:42", string.Join(" ", MidiOut.Sent
 				.Where(m => m.Command == MidiOutCommand.SetInstrument).Select(m => m.Channel + ":" + m.Program)));
 			Assert.Equal(new[] { "0 NoteOn ch10 note60 vel80 prog0", "0 NoteOn ch9 note60 vel80 prog0" },
 				Sent().Where(m => m.Contains("NoteOn")));
