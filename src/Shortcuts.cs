@@ -40,6 +40,8 @@ public class RepeatingAction {
     }
 
     private IEnumerator CheckRepeatCondition(Func<bool> shouldRepeat) {
+        // The first check waits a frame, so the repeat has started before Stop can stop it.
+        yield return null;
         while (shouldRepeat.Invoke()) {
             yield return null;
         }

@@ -75,7 +75,8 @@ public class InputTests : IDisposable
 	}
 
 	// As SheetActionsKeyboard holds a movement key: the action runs at once, again after 0.5 s, then
-	// every 0.05 s (each frame of 0.125 s here), and stops with its end callback when the key is let go.
+	// every 0.05 s (each frame of 0.125 s here), and stops with its end callback when the key is let go
+	// (at once when it is already up).
 	[Fact]
 	public void RepeatingActionRepeatsWhileTheKeyIsHeld()
 	{
@@ -98,6 +99,12 @@ public class InputTests : IDisposable
 		Assert.Equal(new[] { 1, 1, 1, 1, 2, 3, 4 }, runsPerFrame);
 		Assert.Equal(4, runs);
 		Assert.Equal(1, ends);
+
+		// A key already let go when the repeat is made: the action runs once and the repeat ends.
+		runs = ends = 0;
+		new RepeatingAction(host, () => runs++, () => ends++, () => UnityService.GetKey(KeyCode.RightArrow));
+		EngineLoop.RunFrames(8);
+		Assert.Equal((1, 1), (runs, ends));
 	}
 
 	// The screens' contexts get their keys; a listener that uses a key hides it from later ones; a
