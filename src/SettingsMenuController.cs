@@ -306,7 +306,8 @@ public class SettingsMenuController : MonoBehaviour
 		{
 			previousNoteColorsPresetButton.image.SetAlpha(1);
 			nextNoteColorsPresetButton.image.SetAlpha(1);
-			UserSettings.Active.NoteColorsPreset = NoteColorsPreset.Cyrolia;
+			if (UserSettings.Active.ColorBlindMode)
+				UserSettings.Active.NoteColorsPreset = NoteColorsPreset.Cyrolia;
 			UserSettings.Active.ColorBlindMode = false;
 		}
 	}

@@ -79,7 +79,8 @@ public class ScreensTests
 	}
 
 	// The colour-blind preset is only the toggle's: stepping through the presets passes over it,
-	// the toggle sets it and locks the stepping, and the reset-colours button shows only for Custom.
+	// the toggle sets it and locks the stepping, and the reset-colours button shows only for Custom;
+	// the panel started again keeps the chosen preset.
 	[Fact]
 	public void ColourPresetStepsSkipColorblindWhichOnlyTheToggleSets()
 	{
@@ -91,6 +92,8 @@ public class ScreensTests
 		Control<Button>(panel, "previousNoteColorsPresetButton").onClick.Invoke();
 		Assert.Equal(NoteColorsPreset.Custom, UserSettings.Active.NoteColorsPreset);
 		Assert.True(resetColors.gameObject.activeSelf);
+		CreateSettingsPanel();
+		Assert.Equal(NoteColorsPreset.Custom, UserSettings.Active.NoteColorsPreset);
 
 		Control<AwesomeToggle>(panel, "colorblindModeToggle").isOn = true;
 		Assert.Equal(NoteColorsPreset.Colorblind, UserSettings.Active.NoteColorsPreset);
