@@ -94,7 +94,13 @@ public class SettingsMenuController : MonoBehaviour
 
 	private void Start()
 	{
+#if UNITY_IOS || UNITY_ANDROID
+		foreach (var go in objectsToDisableOnMobile)
+#elif UNITY_WSA
+		foreach (var go in objectsToDisableOnUWP)
+#else
 		foreach (var go in objectsToDisableOnDesktop)
+#endif
 			go.SetActive(false);
 
 		nSolfegeVoices = System.Enum.GetNames(typeof(SolfegeVoiceType)).Length;
