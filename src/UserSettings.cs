@@ -325,9 +325,9 @@ public class UserSettings {
 
     UserSettings userSettings = GetDefault();
     userSettings.Name = username;
-    // Changing Language here leaves the note names and voice that GetDefault chose for en_gb
-    // unchanged.
+    // The note names and voice that GetDefault chose for en_gb follow the chosen language.
     userSettings.Language = languageZone;
+    userSettings.LoadLocalizedDefaultSettings();
 
     if (!userSettings.Save()) {
       return null;

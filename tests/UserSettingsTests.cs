@@ -7,13 +7,14 @@ using Xunit;
 
 public class UserSettingsTests
 {
-	// Saved and loaded again, a user's settings are the same; the custom colours are written as
-	// "#RRGGBBAA" strings.
+	// A new user's note names are those of their language. Saved and loaded again, a user's settings
+	// are the same; the custom colours are written as "#RRGGBBAA" strings.
 	[Fact]
 	public void SettingsSavedAndLoadedAgainAreEqual()
 	{
 		using var env = new AppTestEnvironment();
 		UserSettings settings = UserSettings.Create("Anna", LanguageZone.pt_pt);
+		Assert.Equal(NoteNames.DoReMiFaSolLaSi, settings.NoteNames);
 		settings.NotesVolume = 0.3f;
 		settings.IsZoomBarActive = false;
 		settings.NoteNames = NoteNames.DoReMiFaSolLaTi;
