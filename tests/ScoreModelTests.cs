@@ -124,4 +124,15 @@ public class ScoreModelTests
 		Assert.Equal(new MeasureChange(3, MeasureChangeType.Nothing), byMeasure[1][0]);
 		Assert.Equal(new MeasureChange(3, MeasureChangeType.ChangePitchOnly), byMeasure[1][1]);
 	}
+
+	// SetBit and UnsetBit change the caller's byte.
+	[Fact]
+	public void BitsAreSetAndUnsetOnTheCallersByte()
+	{
+		byte flags = 0b0001;
+		flags.SetBit(2);
+		Assert.True(flags.IsBitSet(2));
+		flags.UnsetBit(0);
+		Assert.Equal(0b0100, flags);
+	}
 }
