@@ -230,10 +230,10 @@ public class MidiScoreExporter
                                 {
                                     long startTime;
                                     int noteTicks;
-                                    if (singleNote.IsEndOfTie)
+                                    // A tie end with no open tie on its pitch (its start was
+                                    // before the repeat start rewound to) sounds on its own.
+                                    if (singleNote.IsEndOfTie && tiedMidiNotes.TryGetValue(pitch, out TiedMidiNote tiedMidiNote))
                                     {
-                                        // Throws if a tie end arrives on a pitch with no open tie.
-                                        TiedMidiNote tiedMidiNote = tiedMidiNotes[pitch];
                                         tiedMidiNotes.Remove(pitch);
                                         startTime = tiedMidiNote.StartTime;
                                         noteTicks = GetTicks(tiedMidiNote.Duration);

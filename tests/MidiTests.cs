@@ -221,7 +221,7 @@ public class MidiTests : IDisposable
 	}
 
 	// With first and second endings the first ending is played only on the first pass: bars 1, 2, 1, 3;
-	// a repeat end with no start and a second start before any end.
+	// a repeat end with no start, a second start before any end and a tie into the repeat start.
 	[Fact]
 	public void ExportSkipsFirstEndingOnRepeat()
 	{
@@ -248,6 +248,14 @@ public class MidiTests : IDisposable
 		measures[1].RepeatEndingNumber = measures[2].RepeatEndingNumber = 0;
 		file = ExportAndRead(new Score(new List<Part> { part }) { Title = "", Author = "" });
 		Assert.Equal(new[] { 60, 62, 64, 62, 64 }, NotesOf(file, 1).Select(n => n.Item1));
+
+		// A note tied into the repeat start sounds on its own on the second pass.
+		var tieStart = N(1, (4, 2)); tieStart.IsStartOfTie = true;
+		var tieEnd = N(1, (4, 2)); tieEnd.IsEndOfTie = true;
+		part = P("Flute", PartInstrumentType.flute, M(N(1, (4, 0)), tieStart), M(tieEnd, N(1, (4, 4))));
+		part.Staves[0].Measures[1].HasRepeatStart = part.Staves[0].Measures[1].HasRepeatEnd = true;
+		file = ExportAndRead(new Score(new List<Part> { part }) { Title = "", Author = "" });
+		Assert.Equal(new[] { (60, 0L, 960), (64, 960L, 1920), (67, 2880L, 960), (64, 3840L, 960), (67, 4800L, 960) }, NotesOf(file, 1));
 	}
 
 	static (int, int, int) PitchOf(Note n) => (n.Pitch.Octave, n.Pitch.Step, n.Pitch.Alter);
